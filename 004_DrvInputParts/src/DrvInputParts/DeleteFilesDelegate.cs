@@ -1,0 +1,4 @@
+namespace Ralvirix.ClientPortal.DrvInputParts
+{
+    public delegate void DeleteFilesDelegate(string inputFile);
+}

@@ -1,0 +1,7 @@
+namespace Ralvirix.ClientPortal.Workflow
+{
+    public class JobNameOption
+    {
+        public bool IgnoreCase { get; set; }
+    }
+}

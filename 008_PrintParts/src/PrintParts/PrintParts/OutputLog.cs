@@ -1,0 +1,6 @@
+namespace Ralvirix.ClientPortal.PrintParts
+{
+    class OutputLog
+    {
+    }
+}

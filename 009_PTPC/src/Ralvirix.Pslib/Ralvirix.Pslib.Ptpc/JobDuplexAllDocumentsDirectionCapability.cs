@@ -1,0 +1,75 @@
+using System.IO;
+using System.Text;
+using System.Xml;
+using System;
+using Ralvirix.Pslib.Util;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Xml.XPath;
+
+namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
+{
+    /// <summary>
+    /// プリンタで有効なスキーマ機能をExtentClass取得するための
+    /// 情報を保持する。
+    /// </summary>
+    class JobDuplexAllDocumentsDirectionCapability : RalvirixFeaturePrintCapabilities
+    {
+        private static string KEYWORD = "JobDuplexAllDocumentsDirection";
+
+        private List<JobDuplexAllDocumentsDirection> _capabilities = new List<JobDuplexAllDocumentsDirection>();
+
+        internal JobDuplexAllDocumentsDirectionCapability(Stream pc_stream)
+            : base(pc_stream)
+        {
+            FEATURE_PATH = CreateFeaturePath(nm.ralvirix_prefix, KEYWORD);
+
+            // Optionのnameタグ一覧を取得
+            XmlNodeList optionNodeList = GetOptionNodes(_xmlDocument_pc);
+            if (optionNodeList == null)
+            {
+                return;
+            }
+
+            // 機能を保持する
+            Type type;
+            string value;
+            JobDuplexAllDocumentsDirection? capability;
+            foreach (XmlNode option in optionNodeList)
+            {
+                type = typeof(JobDuplexAllDocumentsDirection);
+                value = option.Value;
+                capability = (JobDuplexAllDocumentsDirection?)GetValueFromOptionNode(type, value);
+                if (capability == null)
+                {
+                    Logger.Error(string.Format("JobDuplexAllDocumentsDirection{0} is not supported.", value));
+                    continue;
+                }
+                _capabilities.Add((JobDuplexAllDocumentsDirection)capability);
+            }
+        }
+
+        private XmlNodeList GetOptionNodes(XmlDocument xmldoc_pc)
+        {
+            XmlNodeList optionNodeList = null;
+            try
+            {
+                StringBuilder sb = new StringBuilder();
+                sb.Append(FEATURE_PATH);
+                sb.Append("/");
+                sb.Append(OPTION_TAG);
+                sb.Append("/");
+                sb.Append(NAME_ATTR);
+                optionNodeList = xmldoc_pc.DocumentElement.SelectNodes(sb.ToString(), nm.namespace_manager);
+
+            }
+            catch (XPathException xPathException)
+            {
+                Logger.Debug(xPathException.Message);
+            }
+            return optionNodeList;
+        }
+
+        internal ReadOnlyCollection<JobDuplexAllDocumentsDirection> Capabilities { get { return new ReadOnlyCollection<JobDuplexAllDocumentsDirection>(_capabilities); } }
+    }
+}

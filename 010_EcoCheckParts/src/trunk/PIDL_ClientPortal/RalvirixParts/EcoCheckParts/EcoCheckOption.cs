@@ -1,0 +1,11 @@
+namespace Ralvirix.ClientPortal.EcoCheckParts
+{
+    public class EcoCheckOption
+    {
+        public bool CheckColor { get; set; }
+
+        public bool CheckDuplex { get; set; }
+
+        public bool CheckNUp { get; set; }
+    }
+}
