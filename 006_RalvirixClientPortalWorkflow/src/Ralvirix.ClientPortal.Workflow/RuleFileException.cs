@@ -1,4 +1,5 @@
 using System;
+using Ralvirix.ClientPortal.Workflow.PartsCreator;
 
 namespace Ralvirix.ClientPortal.Workflow
 {

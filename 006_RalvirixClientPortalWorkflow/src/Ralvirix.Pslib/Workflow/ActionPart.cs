@@ -42,7 +42,7 @@ namespace Ralvirix.ClientPortal.Workflow
         /// <summary>
         /// Job information
         /// </summary>
-        public Ralvirix.Pslib.PrintUtil.JobInfo JobInfo
+        public JobInfo JobInfo
         {
             get { return _jobInfo; }
             set { _jobInfo = value; }
@@ -50,7 +50,7 @@ namespace Ralvirix.ClientPortal.Workflow
         /// <summary>
         /// Information of routed job.
         /// </summary>
-        protected Ralvirix.Pslib.PrintUtil.JobInfo _jobInfo;
+        protected JobInfo _jobInfo;
         /// <summary>
         /// All target page numbers
         /// </summary>
@@ -127,7 +127,7 @@ namespace Ralvirix.ClientPortal.Workflow
         ///<remarks>									
         /// Override this method to do something.					
         ///</remarks>									
-        public virtual void OnAddedJob(Ralvirix.Pslib.PrintUtil.JobInfo jobInfo)
+        public virtual void OnAddedJob(JobInfo jobInfo)
         {
             JobInfo = jobInfo;
 

@@ -160,7 +160,7 @@ namespace Ralvirix.ClientPortal.RuleBasedApp
                 XElement ruleFilePathElement = root.Element("RuleFilePath");
                 string ruleFilePath = ruleFilePathElement.Value;
                 // Write rule file path to System.Configuration.ConfigurationManager.AppSettings.
-                ConfigurationManager.AppSettings["RuleFileName"] = ruleFilePath;
+                Program.SetAppSetting("RuleFileName", ruleFilePath);
                 Logger.Debug("Rule File Path: " + ruleFilePath);
                 return CreateResponseMessage("1");
             }
@@ -169,7 +169,7 @@ namespace Ralvirix.ClientPortal.RuleBasedApp
                 XElement ruleCustomizedElement = root.Element("RuleCustomized");
                 string ruleCustomized = ruleCustomizedElement.Value;
                 // Write rule customized information to System.Configuration.ConfigurationManager.AppSettings.
-                ConfigurationManager.AppSettings["RuleCustomized"] = ruleCustomized;
+                Program.SetAppSetting("RuleCustomized", ruleCustomized);
                 Logger.Debug("Rule Customized: " + ruleCustomized);
                 return CreateResponseMessage("1");
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Globalization;
+using System.Reflection;
 using System.Windows.Forms;
 using Ralvirix.Pslib.Util;
 using System.Threading;
@@ -236,17 +237,33 @@ namespace Ralvirix.ClientPortal.RuleBasedApp
             string httpPortNumber, string parentProductId, string restartMode
             )
         {
-            ConfigurationManager.AppSettings["ParentID"] = pluginId;
-            ConfigurationManager.AppSettings["RuleFileName"] = ruleDefinitionFile;
+            SetAppSetting("ParentID", pluginId);
+            SetAppSetting("RuleFileName", ruleDefinitionFile);
 
-            ConfigurationManager.AppSettings["DefaultDataPath"] = !string.IsNullOrEmpty(systemDataPath) ?
-                systemDataPath : System.Windows.Forms.Application.CommonAppDataPath;
-            ConfigurationManager.AppSettings["UserDataPath"] = !string.IsNullOrEmpty(userDataPath) ?
-                userDataPath : System.Windows.Forms.Application.LocalUserAppDataPath;
+            SetAppSetting("DefaultDataPath", !string.IsNullOrEmpty(systemDataPath) ?
+                systemDataPath : System.Windows.Forms.Application.CommonAppDataPath);
+            SetAppSetting("UserDataPath", !string.IsNullOrEmpty(userDataPath) ?
+                userDataPath : System.Windows.Forms.Application.LocalUserAppDataPath);
 
-            ConfigurationManager.AppSettings["HttpPortNumber"] = httpPortNumber;
-            ConfigurationManager.AppSettings["ParentProductName"] = parentProductId;
-            ConfigurationManager.AppSettings["RestartMode"] = restartMode;
+            SetAppSetting("HttpPortNumber", httpPortNumber);
+            SetAppSetting("ParentProductName", parentProductId);
+            SetAppSetting("RestartMode", restartMode);
+        }
+
+        /// <summary>
+        /// Set a value to AppSettings: it is saved to the configuration file of this exe
+        /// and the section is reloaded, so that every assembly of this process reads it.
+        /// </summary>
+        internal static void SetAppSetting(string key, string value)
+        {
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove(key);
+            config.AppSettings.Settings.Add(key, value);
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+            // Mono keeps the configuration it read first and its RefreshSection does nothing: drop that copy too.
+            object monoConfigSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
+            monoConfigSystem?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(monoConfigSystem, null);
         }
 
         /// <summary>

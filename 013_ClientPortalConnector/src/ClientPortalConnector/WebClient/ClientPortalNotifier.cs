@@ -31,7 +31,7 @@ namespace Ralvirix.Pslib.Util.WebClient
         /// <param name="body">Balloon contents.</param>
         /// <param name="autoHide">Whether balloon auto hide is or not.</param>
         /// <returns>Request result.</returns>
-        public static bool Error(String title, String body, bool autoHide)
+        public static bool Error(String title, String body, bool autoHide = true)
         {
             Logger.Info(body);
             ClientPortalNotifier notifier = new ClientPortalNotifier();
@@ -45,7 +45,7 @@ namespace Ralvirix.Pslib.Util.WebClient
         /// <param name="body">Balloon contents.</param>
         /// <param name="autoHide">Whether balloon auto hide is or not.</param>
         /// <returns>Request result.</returns>
-        public static bool Info(String title, String body, bool autoHide)
+        public static bool Info(String title, String body, bool autoHide = true)
         {
             Logger.Info(body);
             ClientPortalNotifier notifier = new ClientPortalNotifier();
@@ -73,7 +73,7 @@ namespace Ralvirix.Pslib.Util.WebClient
         /// <param name="body">Balloon contents.</param>
         /// <param name="autoHide">Whether balloon auto hide is or not.</param>
         /// <returns>Request result.</returns>
-        public static bool Notify(String title, String body, bool autoHide)
+        public static bool Notify(String title, String body, bool autoHide = true)
         {
             Logger.Info(body);
             ClientPortalNotifier notifier = new ClientPortalNotifier();

@@ -14,7 +14,9 @@ namespace Ralvirix.Pslib.Util.WebClient
         SCAN_AND_STORE_FILE = 3,
         PRINT_FROM_CLOUD = 4,
         APP_START_UP = 5,
-        WIZARD_SETUP = 6
+        WIZARD_SETUP = 6,
+        RuleCustomized,
+        FlowControllerFlowExecuted
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ralvirix.Pslib.PrintUtil;
 
 namespace Ralvirix.ClientPortal.Workflow
 {

@@ -57,6 +57,32 @@ namespace Ralvirix.ClientPortal.RuleDefinitions
     {
         public List<Action> Actions { get; set; }
     }
+    public class Condition
+    {
+        [XmlAttribute("type")]//XSD変換
+        public string Type { get; set; }
+        [XmlAttribute("detail")]//XSD変換
+        public string Detail { get; set; }
+        [XmlAttribute("operator")]//XSD変換
+        public string Operator { get; set; }
+        [XmlAttribute("value")]//XSD変換
+        public string Value { get; set; }
+        [XmlAttribute("scope")]//XSD変換
+        public string Scope { get; set; }
+        [XmlAttribute("pages")]//XSD変換
+        public string Pages { get; set; }
+        public string Option { get; set; } //XSD変換
+    }
+    public class Action
+    {
+        [XmlAttribute("type")]//XSD変換
+        public string Type { get; set; }
+        [XmlAttribute("scope")]//XSD変換
+        public string Scope { get; set; }
+        [XmlAttribute("pages")]//XSD変換
+        public string Pages { get; set; }
+        public string Option { get; set; } //XSD変換
+    }
     //WF変更 変更終了
 
     //リダイレクト先情報

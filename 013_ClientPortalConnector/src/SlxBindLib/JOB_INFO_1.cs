@@ -1,4 +1,4 @@
-namespace Ralvirix.ClientPortal.RPSLibService {
+namespace Ralvirix.Pslib.Util {
     public struct JOB_INFO_1 {
         public uint JobId;
         public string pPrinterName;
