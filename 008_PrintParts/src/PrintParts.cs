@@ -540,7 +540,7 @@ namespace Ralvirix.ClientPortal.PrintParts
 
         private PrinterKind GetPrinterKind( string printerName, bool isSupportPTPC )
         {
-            string configFileName = PrinterConfig.GetConfigFileName(printerName);
+            string configFileName = PrintSpoolerAPIAccessor.GetDriverConfigFileName(printerName);
             if ( string.IsNullOrEmpty(configFileName) )
             {
                 return PrinterKind.Other;

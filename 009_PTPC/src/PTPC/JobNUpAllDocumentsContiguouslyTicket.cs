@@ -219,7 +219,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                         }
 
                         // Border
-                        if (_jobNUpAllDocumentsContiguouslySet.Border != null && _jobNUpAllDocumentsContiguouslySet.Border != Border.notSet)
+                        if (_jobNUpAllDocumentsContiguouslySet.Border != null && _jobNUpAllDocumentsContiguouslySet.Border != Border.Unknown)
                         {
                             nameWithNamespace = string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, _jobNUpAllDocumentsContiguouslySet.Border.ToString());
                             StringBuilder sb_feature = new StringBuilder();
@@ -237,7 +237,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                         }
 
                         // Frame
-                        if (_jobNUpAllDocumentsContiguouslySet.Frame != null && _jobNUpAllDocumentsContiguouslySet.Frame != Frame.notSet)
+                        if (_jobNUpAllDocumentsContiguouslySet.Frame != null && _jobNUpAllDocumentsContiguouslySet.Frame != Frame.Unknown)
                         {
                             nameWithNamespace = string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, _jobNUpAllDocumentsContiguouslySet.Frame.ToString());
                             StringBuilder sb_feature = new StringBuilder();
@@ -255,7 +255,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                         }
                              
                         // NUpMixedDirectionLayout
-                        if (_jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != null && _jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != NUpMixedDirectionLayout.notSet)
+                        if (_jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != null && _jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != NUpMixedDirectionLayout.Unknown)
                         {
                             nameWithNamespace = string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, _jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout.ToString());
                             StringBuilder sb_feature = new StringBuilder();
@@ -299,7 +299,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                     optionNode_PresentationDirection.SetAttribute(NAME_ATTR, nameWithNamespace);
 
                     // Border
-                    if (_jobNUpAllDocumentsContiguouslySet.Border != null && _jobNUpAllDocumentsContiguouslySet.Border != Border.notSet)
+                    if (_jobNUpAllDocumentsContiguouslySet.Border != null && _jobNUpAllDocumentsContiguouslySet.Border != Border.Unknown)
                     {
                         XmlElement feature_Border = _xmlDocPT.CreateElement(FEATURE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
                         nameWithNamespace = string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, BORDER);
@@ -312,7 +312,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                     }
 
                     // Frame
-                    if (_jobNUpAllDocumentsContiguouslySet.Frame != null && _jobNUpAllDocumentsContiguouslySet.Frame != Frame.notSet)
+                    if (_jobNUpAllDocumentsContiguouslySet.Frame != null && _jobNUpAllDocumentsContiguouslySet.Frame != Frame.Unknown)
                     {
                         XmlElement feature_Frame = _xmlDocPT.CreateElement(FEATURE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
                         nameWithNamespace = string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, FRAME);
@@ -325,7 +325,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                     }
 
                     // NUpMixedDirectionLayout
-                    if (_jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != null && _jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != NUpMixedDirectionLayout.notSet)
+                    if (_jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != null && _jobNUpAllDocumentsContiguouslySet.NUpMixedDirectionLayout != NUpMixedDirectionLayout.Unknown)
                     {
                         XmlElement feature_Frame = _xmlDocPT.CreateElement(FEATURE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
                         nameWithNamespace = string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, NUP_MIXED_DIRECTION_LAYOUT);

@@ -153,10 +153,10 @@ namespace Ralvirix.Pslib.PrintUtil
         /// <returns>true if duplex is on</returns>
         private static bool IsDuplexOn(JobDuplexAllDocumentsDirection duplex)
         {
-            if (duplex != JobDuplexAllDocumentsDirection.DuplexAllDocumentsHorizontalScroll &&
-                duplex != JobDuplexAllDocumentsDirection.DuplexAllDocumentsHorizontalZOrder && 
-                duplex != JobDuplexAllDocumentsDirection.DuplexAllDocumentsVerticalScroll && 
-                duplex != JobDuplexAllDocumentsDirection.DuplexAllDocumentsVerticalZOrder)
+            if (duplex != JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop &&
+                duplex != JobDuplexAllDocumentsDirection.LongEdgeRightOrTop && 
+                duplex != JobDuplexAllDocumentsDirection.ShortEdgeTopOrLeft && 
+                duplex != JobDuplexAllDocumentsDirection.ShortEdgeTopOrRight)
             {
                 return false;
             }
@@ -171,7 +171,7 @@ namespace Ralvirix.Pslib.PrintUtil
         /// <returns>true if booklet is on</returns>
         private static bool IsBookletOn(JobBooklet booklet)
         {
-            if (booklet != JobBooklet.BookletCover && booklet != JobBooklet.BookletWithoutCover)
+            if (booklet != JobBooklet.Booklet && booklet != JobBooklet.MiniBook)
             {
                 return false;
             }

@@ -457,7 +457,7 @@ namespace Ralvirix.ClientPortal.Workflow
         private PrinterKind GetPrinterKind(string printerName, bool isSupportPTPC)
         {
             // get the printer ppd file name
-            string ppdName = Ralvirix.Pslib.PrintUtil.PrinterConfig.GetConfigFileName(printerName);
+            string ppdName = Ralvirix.Pslib.PrintUtil.PrintSpoolerAPIAccessor.GetDriverConfigFileName(printerName);
 
             // ppd file name is not set
             if (string.IsNullOrEmpty(ppdName))
@@ -498,13 +498,13 @@ namespace Ralvirix.ClientPortal.Workflow
                         PRINTSETTING_MESSAGE_ON : PRINTSETTING_MESSAGE_OFF);
                     // 2-sided print
                     string duplexMode =
-                        ((ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.PrinterDefault)
-                        || (ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.None)) ?
+                        ((ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.Unknown)
+                        || (ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.Off)) ?
                         PRINTSETTING_MESSAGE_OFF : PRINTSETTING_MESSAGE_ON;
                     // booklet print 
                     string bookletMode =
-                        ((ticket.JobBooklet.Booklet == JobBooklet.DoNotPrint)
-                        || (ticket.JobBooklet.Booklet == JobBooklet.None)) ?
+                        ((ticket.JobBooklet.Booklet == JobBooklet.Unknown)
+                        || (ticket.JobBooklet.Booklet == JobBooklet.Off)) ?
                         PRINTSETTING_MESSAGE_OFF : PRINTSETTING_MESSAGE_ON;
                     // N-up print (one = invalid, others = valid)
                     int? pagePerSheet = ticket.JobNUpAllDocumentsContiguously.PagesPerSheet;
@@ -518,7 +518,7 @@ namespace Ralvirix.ClientPortal.Workflow
 
                     // staple
                     string stapleMode =
-                        ((ticket.JobStapleAllDocuments == JobStapleAllDocuments.DoNotStaple)
+                        ((ticket.JobStapleAllDocuments == JobStapleAllDocuments.Unknown)
                         || (ticket.JobStapleAllDocuments == JobStapleAllDocuments.None)) ?
                         PRINTSETTING_MESSAGE_OFF : PRINTSETTING_MESSAGE_ON;
                     // create message string
@@ -586,8 +586,8 @@ namespace Ralvirix.ClientPortal.Workflow
 
                     // Set duplex mode
                     parameters.Duplex =
-                        ((ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.PrinterDefault)
-                        || (ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.None)) ?
+                        ((ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.Unknown)
+                        || (ticket.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.Off)) ?
                          "0" : "1";
 
                     // set N-up mode

@@ -16,7 +16,18 @@ namespace Ralvirix.Pslib.Util.WebClient
         APP_START_UP = 5,
         WIZARD_SETUP = 6,
         RuleCustomized,
-        FlowControllerFlowExecuted
+        FlowControllerFlowExecuted,
+        DeviceFunctionARCPC,
+        Print,
+        PrintDriver,
+        PrintSetting,
+        JobTracking,
+        Driver,
+        OnlyEconomyCheck,
+        EconomyCheck,
+        PreviewScreen,
+        EasyPrintDialog,
+        CapturePrintingFromScreen
     }
 
     /// <summary>

@@ -152,12 +152,12 @@ namespace Ralvirix.Pslib.Data
         private readonly string _tmpFileBaseName;                                               // ワークファイルディレクトリ
         private readonly PageSize[] PAGESIZE = new PageSize[]                                   // 用紙サイズ
         {
-            new PageSize(PageMediaSizeName.JISB0                     , 304800 ,457200 ),
-            new PageSize(PageMediaSizeName.JISB1                     , 279400 ,431800 ),
-            new PageSize(PageMediaSizeName.JISB2                     , 215900 ,355600 ),
-            new PageSize(PageMediaSizeName.JISB3                     , 215900 ,279400 ),
-            new PageSize(PageMediaSizeName.JISB4                     , 184150 ,266700 ),
-            new PageSize(PageMediaSizeName.JISB5                     , 139700 ,215900 ),
+            new PageSize(PageMediaSizeName._12X18                    , 304800 ,457200 ),
+            new PageSize(PageMediaSizeName.NorthAmerica11x17         , 279400 ,431800 ),
+            new PageSize(PageMediaSizeName.NorthAmericaLegal         , 215900 ,355600 ),
+            new PageSize(PageMediaSizeName.NorthAmericaLetter        , 215900 ,279400 ),
+            new PageSize(PageMediaSizeName.NorthAmericaExecutive     , 184150 ,266700 ),
+            new PageSize(PageMediaSizeName.NorthAmericaStatement     , 139700 ,215900 ),
             new PageSize(PageMediaSizeName.ISOA0                     , 841000 ,1189000),
             new PageSize(PageMediaSizeName.ISOA1                     , 594000 ,841000 ),
             new PageSize(PageMediaSizeName.ISOA2                     , 420000 ,594000 ),
@@ -165,61 +165,61 @@ namespace Ralvirix.Pslib.Data
             new PageSize(PageMediaSizeName.ISOA4                     , 210000 ,297000 ),
             new PageSize(PageMediaSizeName.ISOA5                     , 148000 ,210000 ),
             new PageSize(PageMediaSizeName.ISOA6                     , 105000 ,148000 ),
-            new PageSize(PageMediaSizeName.ISOB1                     , 728000 ,1030000),
-            new PageSize(PageMediaSizeName.ISOB2                     , 515000 ,728000 ),
-            new PageSize(PageMediaSizeName.ISOB3                     , 364000 ,515000 ),
-            new PageSize(PageMediaSizeName.ISOB4                     , 257000 ,364000 ),
-            new PageSize(PageMediaSizeName.ISOB5                     , 182000 ,257000 ),
-            new PageSize(PageMediaSizeName.ISOB6                     , 128000 ,182000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICALEGAL         , 203200 ,330200 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICALEGALEXTRA    , 209550 ,330200 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICALEGALPLUS     , 215900 ,330200 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAINDEX3X5      , 104775 ,241300 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAINDEX4X6      , 98425  ,190500 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAINDEX5X8      , 110000 ,220000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICANOTE          , 114000 ,162000 ),
-            new PageSize(PageMediaSizeName.ISOC5                     , 162000 ,229000 ),
-            new PageSize(PageMediaSizeName.OTHERMETRIC8K             , 267000 ,390000 ),
-            new PageSize(PageMediaSizeName.OTHERMETRIC16K            , 195000 ,267000 ),
-            new PageSize(PageMediaSizeName.JAPANESEPOSTCARD          , 100000 ,148000 ),
-            new PageSize(PageMediaSizeName.JAPANESEDOUBLEPOSTCARD    , 148000 ,200000 ),
-            new PageSize(PageMediaSizeName.JAPANESEDOUBLEPOSTCARDROT , 148000 ,200000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAEUROPEANEDPLUS, 120000 ,235000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAEUROPEANEDFL  , 90000  ,205000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAEUROPEANEDPLUSROT, 120000 ,235000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAEUROPEANED    , 105000 ,235000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICAEUROPEANEDROT , 105000 ,235000 ),
-            new PageSize(PageMediaSizeName.THAILANDB4                , 270000 ,382000 ),
-            new PageSize(PageMediaSizeName.THAILANDSHIROKUBAN        , 240000 ,332000 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICADVERTISEMENT  , 182000 ,210000 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICJIS8K          , 170000 ,210000 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICJIS16K         , 210000 ,340000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICALEGALLIGHT    , 209550 ,355600 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICALETTERLIGHT   , 203200 ,266700 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICALETTERTABLOID , 203200 ,254000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICATABLOID       , 279400 ,355600 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICSUPERBA3       , 330200 ,487680 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICSUPERBA3PLUS   , 330200 ,482600 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICSUPERA3        , 320040 ,487680 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICSUPERA3PLUS    , 320040 ,469900 ),
-            new PageSize(PageMediaSizeName.OTHERMETRICSUPERA4PLUS    , 330200 ,457200 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA10X14         , 254000 ,355600 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA10X15         , 254000 ,381000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA11X15         , 279400 ,381000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA17X22         , 431800 ,558800 ),
-            new PageSize(PageMediaSizeName.ISOSRA3                   , 320000 ,450000 ),
-            new PageSize(PageMediaSizeName.ISOSRA4                   , 225000 ,320000 ),
-            new PageSize(PageMediaSizeName.OTHERMETRIC226X310        , 226000 ,310000 ),
-            new PageSize(PageMediaSizeName.OTHERMETRIC310X432        , 310000 ,432000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA8_5X12        , 215900 ,304800 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA9X12          , 228600 ,304800 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA18X24         , 457200 ,609600 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA21X30         , 533400 ,762000 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA22X34         , 558800 ,863600 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA24X36         , 609600 ,914400 ),
-            new PageSize(PageMediaSizeName.NORTHAMERICA30X42         , 762000 ,1066800),
-            new PageSize(PageMediaSizeName.NORTHAMERICA34X44         , 863600 ,1117600),
-            new PageSize(PageMediaSizeName.NORTHAMERICA36X48         , 914400 ,1219200),
+            new PageSize(PageMediaSizeName.JISB1                     , 728000 ,1030000),
+            new PageSize(PageMediaSizeName.JISB2                     , 515000 ,728000 ),
+            new PageSize(PageMediaSizeName.JISB3                     , 364000 ,515000 ),
+            new PageSize(PageMediaSizeName.JISB4                     , 257000 ,364000 ),
+            new PageSize(PageMediaSizeName.JISB5                     , 182000 ,257000 ),
+            new PageSize(PageMediaSizeName.JISB6                     , 128000 ,182000 ),
+            new PageSize(PageMediaSizeName._8X13                     , 203200 ,330200 ),
+            new PageSize(PageMediaSizeName._8_25X13                  , 209550 ,330200 ),
+            new PageSize(PageMediaSizeName.FOLIO                     , 215900 ,330200 ),
+            new PageSize(PageMediaSizeName.NorthAmericaNumber10Envelope, 104775 ,241300 ),
+            new PageSize(PageMediaSizeName.NorthAmericaMonarchEnvelope, 98425  ,190500 ),
+            new PageSize(PageMediaSizeName.ISODLEnvelope             , 110000 ,220000 ),
+            new PageSize(PageMediaSizeName.ISOC6Envelope             , 114000 ,162000 ),
+            new PageSize(PageMediaSizeName.ISOC5Envelope             , 162000 ,229000 ),
+            new PageSize(PageMediaSizeName._8kai                     , 267000 ,390000 ),
+            new PageSize(PageMediaSizeName._16kai                    , 195000 ,267000 ),
+            new PageSize(PageMediaSizeName.JapanHagakiPostcard       , 100000 ,148000 ),
+            new PageSize(PageMediaSizeName.JapanDoubleHagakiPostcardRotated, 148000 ,200000 ),
+            new PageSize(PageMediaSizeName.JapanDoubleHagakiPostcard , 148000 ,200000 ),
+            new PageSize(PageMediaSizeName.JapanChou3Envelope        , 120000 ,235000 ),
+            new PageSize(PageMediaSizeName.JapanChou4Envelope        , 90000  ,205000 ),
+            new PageSize(PageMediaSizeName.YouChou3                  , 120000 ,235000 ),
+            new PageSize(PageMediaSizeName.JapanYou4Envelope         , 105000 ,235000 ),
+            new PageSize(PageMediaSizeName.JapanYou4EnvelopeRotated  , 105000 ,235000 ),
+            new PageSize(PageMediaSizeName.JapanKaku1Envelope        , 270000 ,382000 ),
+            new PageSize(PageMediaSizeName.JapanKaku2Envelope        , 240000 ,332000 ),
+            new PageSize(PageMediaSizeName.BD                        , 182000 ,210000 ),
+            new PageSize(PageMediaSizeName.LineSlider1               , 170000 ,210000 ),
+            new PageSize(PageMediaSizeName.LineSlider2               , 210000 ,340000 ),
+            new PageSize(PageMediaSizeName._8_25X14                  , 209550 ,355600 ),
+            new PageSize(PageMediaSizeName._8X10_5                   , 203200 ,266700 ),
+            new PageSize(PageMediaSizeName.NorthAmerica8x10          , 203200 ,254000 ),
+            new PageSize(PageMediaSizeName._11X14                    , 279400 ,355600 ),
+            new PageSize(PageMediaSizeName._13X19_2                  , 330200 ,487680 ),
+            new PageSize(PageMediaSizeName._13X19                    , 330200 ,482600 ),
+            new PageSize(PageMediaSizeName._12_6X19_2                , 320040 ,487680 ),
+            new PageSize(PageMediaSizeName._12_6X18_5                , 320040 ,469900 ),
+            new PageSize(PageMediaSizeName._13X18                    , 330200 ,457200 ),
+            new PageSize(PageMediaSizeName.NorthAmerica10x14         , 254000 ,355600 ),
+            new PageSize(PageMediaSizeName._10X15                    , 254000 ,381000 ),
+            new PageSize(PageMediaSizeName._11X15                    , 279400 ,381000 ),
+            new PageSize(PageMediaSizeName.Ansic                     , 431800 ,558800 ),
+            new PageSize(PageMediaSizeName._320X450                  , 320000 ,450000 ),
+            new PageSize(PageMediaSizeName._225X320                  , 225000 ,320000 ),
+            new PageSize(PageMediaSizeName._226X310                  , 226000 ,310000 ),
+            new PageSize(PageMediaSizeName._310X432                  , 310000 ,432000 ),
+            new PageSize(PageMediaSizeName.NorthAmericaGermanStandardFanfold, 215900 ,304800 ),
+            new PageSize(PageMediaSizeName._9X12                     , 228600 ,304800 ),
+            new PageSize(PageMediaSizeName._18X24                    , 457200 ,609600 ),
+            new PageSize(PageMediaSizeName._21X30                    , 533400 ,762000 ),
+            new PageSize(PageMediaSizeName._22X34                    , 558800 ,863600 ),
+            new PageSize(PageMediaSizeName._24X36                    , 609600 ,914400 ),
+            new PageSize(PageMediaSizeName._30X42                    , 762000 ,1066800),
+            new PageSize(PageMediaSizeName._34X44                    , 863600 ,1117600),
+            new PageSize(PageMediaSizeName._36X48                    , 914400 ,1219200),
         };
 
         /// <summary>
@@ -402,7 +402,7 @@ namespace Ralvirix.Pslib.Data
                 }
 
                 // 用紙サイズ判定
-                pageMediaSizeName = PageMediaSizeName.OTHER;
+                pageMediaSizeName = PageMediaSizeName.Unknown;
                 foreach (PageSize size in PAGESIZE)
                 {
                     if ((size.WidthUm - PERMISSIBLE_SIZE <= width) && (size.WidthUm + PERMISSIBLE_SIZE >= width) &&
@@ -582,12 +582,12 @@ namespace Ralvirix.Pslib.Data
             int pagesPerSheet = WholePt.JobNUpAllDocumentsContiguously.PagesPerSheet != null	
                               ? WholePt.JobNUpAllDocumentsContiguously.PagesPerSheet.Value : 1;
             bool isDuplex = WholePt.JobDuplexAllDocumentsDirection != null &&
-                            WholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.None;
-            bool isJobCoverDefault = (WholePt.PagePrintPaperSize.PagePrintPaperSizeName == null || WholePt.PagePrintPaperSize.PagePrintPaperSizeName.Value == PagePrintPaperSizeName.Default) ? true : false;
+                            WholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.Off;
+            bool isJobCoverDefault = (WholePt.PagePrintPaperSize.PagePrintPaperSizeName == null || WholePt.PagePrintPaperSize.PagePrintPaperSizeName.Value == PagePrintPaperSizeName.SameAsPageMediaSize) ? true : false;
 
             // 小冊子印刷の有無
             bool isBooklet = (WholePt.JobBooklet.Booklet != null && 
-                              (WholePt.JobBooklet.Booklet.Value == JobBooklet.Booklet || WholePt.JobBooklet.Booklet.Value == JobBooklet.BookletWithSaddleStitchingCover)) ? true : false;
+                              (WholePt.JobBooklet.Booklet.Value == JobBooklet.Booklet || WholePt.JobBooklet.Booklet.Value == JobBooklet.MiniBook)) ? true : false;
 
             // 小冊子印刷のじょぶ中とじの有無
             bool isJobBooklet = (WholePt.JobBooklet.Booklet != null && (WholePt.JobBooklet.Booklet.Value == JobBooklet.Booklet)) ? true : false;
@@ -809,7 +809,7 @@ namespace Ralvirix.Pslib.Data
             XPathNavigator paperNav;
             if (WholePt.JobBooklet.Booklet != null &&
                 (WholePt.JobBooklet.Booklet.Value == JobBooklet.Booklet ||
-                 WholePt.JobBooklet.Booklet.Value == JobBooklet.BookletWithSaddleStitchingCover))
+                 WholePt.JobBooklet.Booklet.Value == JobBooklet.MiniBook))
             {
                 // プレビュー表示を綴じあがりとイメージであわせる必要があるので、Booklet指定でも処理をLayoutに統合しました。
                 paperNav = MakePaperNavBooklet(index, mediaNavList);
@@ -1272,7 +1272,7 @@ namespace Ralvirix.Pslib.Data
             // 用紙サイズを決める
             Size paperSize = new Size(mediaSize.Width, mediaSize.Height);
             if (WholePt.PagePrintPaperSize.PagePrintPaperSizeName != null &&
-                WholePt.PagePrintPaperSize.PagePrintPaperSizeName != PagePrintPaperSizeName.Default)
+                WholePt.PagePrintPaperSize.PagePrintPaperSizeName != PagePrintPaperSizeName.SameAsPageMediaSize)
             {
                 // 通常でしか利用しないのでここで用紙データを変更する
                 paperSize.Width = WholePt.PagePrintPaperSize.Width.Value / 25400.0 * 96;
@@ -1285,7 +1285,7 @@ namespace Ralvirix.Pslib.Data
 
             PageOrientation paperOrientation = paperSize.Height > paperSize.Width ? PageOrientation.Portrait : PageOrientation.Landscape;
             if (WholePt.JobDuplexAllDocumentsDirection != null &&
-                (WholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.None ||
+                (WholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.Off ||
                  WholePt.JobDuplexAllDocumentsDirection == null))
             {
                 if (_pageXmlList[_fixedDocIndexList[0][0]].PageOrientation != paperOrientation)
@@ -1299,14 +1299,14 @@ namespace Ralvirix.Pslib.Data
             // 回転方向を取得
             eRotate rotate = eRotate.None;
             if (WholePt.JobDuplexAllDocumentsDirection != null &&
-                WholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.None &&
-                (WholePt.JobBooklet.Booklet == null || WholePt.JobBooklet.Booklet == JobBooklet.None) &&
+                WholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.Off &&
+                (WholePt.JobBooklet.Booklet == null || WholePt.JobBooklet.Booklet == JobBooklet.Off) &&
                 (WholePt.JobNUpAllDocumentsContiguously.PagesPerSheet == null ||
                  WholePt.JobNUpAllDocumentsContiguously.PagesPerSheet == 1) &&
                 (_fixedDocIndexList[index][0] != WHITE_PAGE) &&
                 (_pageXmlList[_fixedDocIndexList[0][0]].PageOrientation != _pageXmlList[_fixedDocIndexList[index][0]].PageOrientation))
             {
-                rotate = ConvertDuplex() == JobDuplexAllDocumentsDirection.Tumble ? eRotate._270 : eRotate._90;
+                rotate = ConvertDuplex() == JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop ? eRotate._270 : eRotate._90;
             }
 
             // ここではじめて、prefixXpsが変換される。
@@ -1353,26 +1353,26 @@ namespace Ralvirix.Pslib.Data
             {
                 switch (duplex)
                 {
-                    case JobDuplexAllDocumentsDirection.Tumble90:
-                        duplex = JobDuplexAllDocumentsDirection.Tumble;
+                    case JobDuplexAllDocumentsDirection.ShortEdgeTopOrLeft:
+                        duplex = JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop;
                         break;
-                    case JobDuplexAllDocumentsDirection.Rotate90:
-                        duplex = JobDuplexAllDocumentsDirection.Rotate;
+                    case JobDuplexAllDocumentsDirection.ShortEdgeTopOrRight:
+                        duplex = JobDuplexAllDocumentsDirection.LongEdgeRightOrTop;
                         break;
-                    case JobDuplexAllDocumentsDirection.Tumble:
-                        duplex = JobDuplexAllDocumentsDirection.Tumble90;
+                    case JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop:
+                        duplex = JobDuplexAllDocumentsDirection.ShortEdgeTopOrLeft;
                         break;
-                    case JobDuplexAllDocumentsDirection.Rotate:
-                        duplex = JobDuplexAllDocumentsDirection.Tumble90;
+                    case JobDuplexAllDocumentsDirection.LongEdgeRightOrTop:
+                        duplex = JobDuplexAllDocumentsDirection.ShortEdgeTopOrLeft;
                         break;
                 }
             }
             else if((pageOrientation != null)&& (pageOrientation == PageOrientation.Portrait))
             {
-                if(duplex == JobDuplexAllDocumentsDirection.Rotate90)
-                    duplex = JobDuplexAllDocumentsDirection.Tumble90;
+                if(duplex == JobDuplexAllDocumentsDirection.ShortEdgeTopOrRight)
+                    duplex = JobDuplexAllDocumentsDirection.ShortEdgeTopOrLeft;
             }
-            duplex = (duplex == null) ? JobDuplexAllDocumentsDirection.None : duplex;
+            duplex = (duplex == null) ? JobDuplexAllDocumentsDirection.Off : duplex;
 
             return duplex.Value;
         }
@@ -1406,7 +1406,7 @@ namespace Ralvirix.Pslib.Data
 
                 // ここで用紙セット
                 if (WholePt.PagePrintPaperSize.PagePrintPaperSizeName != null &&
-                    WholePt.PagePrintPaperSize.PagePrintPaperSizeName != PagePrintPaperSizeName.Default)
+                    WholePt.PagePrintPaperSize.PagePrintPaperSizeName != PagePrintPaperSizeName.SameAsPageMediaSize)
                 {
                     // 通常でしか利用しないのでここで用紙データを変更する
                     paperSize.Width = WholePt.PagePrintPaperSize.Width.Value / 25400.0 * 96;
@@ -1445,7 +1445,7 @@ namespace Ralvirix.Pslib.Data
                 int row = pagesPerSheet / column;
 
                 // 縦方向優先の配置か
-                bool vertical = ((WholePt.JobNUpAllDocumentsContiguously.Direction != null)&&((WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.TopToBottomLeftToRight) || (WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.TopToBottomRightToLeft))) ? true : false;
+                bool vertical = ((WholePt.JobNUpAllDocumentsContiguously.Direction != null)&&((WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.BottomRight) || (WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.BottomLeft))) ? true : false;
                 int columnPage = vertical ? row : column;
                 int rowPage = vertical ? column : row;
 
@@ -1453,11 +1453,11 @@ namespace Ralvirix.Pslib.Data
 
                 // 右から左への配置か
                 bool rightToLeft = ((WholePt.JobNUpAllDocumentsContiguously.Direction != null) &&
-                                    ((WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.RightToLeftTopToBottom) ||
-                                     (WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.TopToBottomRightToLeft) ||
-                                     (WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.RightToLeftBottomToTop))) ? true : false;
+                                    ((WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.LeftBottom) ||
+                                     (WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.BottomLeft) ||
+                                     (WholePt.JobNUpAllDocumentsContiguously.Direction == PresentationDirection.RightLeftOrTopBottom))) ? true : false;
                 // 縦横混載対策
-                bool mixedDir = ((WholePt.JobNUpAllDocumentsContiguously.NUpMixedDirectionLayout != null)&&(WholePt.JobNUpAllDocumentsContiguously.NUpMixedDirectionLayout == NUpMixedDirectionLayout.Enable)) ? true : false;
+                bool mixedDir = ((WholePt.JobNUpAllDocumentsContiguously.NUpMixedDirectionLayout != null)&&(WholePt.JobNUpAllDocumentsContiguously.NUpMixedDirectionLayout == NUpMixedDirectionLayout.ReduceWithoutRotation)) ? true : false;
 
                 // 2面の場合の片面縦長は、タンブルすると酷くなる
                 bool bookletOpenFix = false;
@@ -1466,8 +1466,8 @@ namespace Ralvirix.Pslib.Data
                     if (bookletOpen == null)
                     {
                         JobDuplexAllDocumentsDirection duplex = ConvertDuplex();
-                        bookletOpenFix = (duplex == JobDuplexAllDocumentsDirection.Rotate ||
-                                          duplex == JobDuplexAllDocumentsDirection.Tumble90) ? true : false;
+                        bookletOpenFix = (duplex == JobDuplexAllDocumentsDirection.LongEdgeRightOrTop ||
+                                          duplex == JobDuplexAllDocumentsDirection.ShortEdgeTopOrLeft) ? true : false;
                     }
                     else
                     {
@@ -1509,7 +1509,7 @@ namespace Ralvirix.Pslib.Data
 
                 // 外枠
                 if (WholePt.JobNUpAllDocumentsContiguously.Border != null &&
-                    WholePt.JobNUpAllDocumentsContiguously.Border == Ptpc.RalvirixFeature.Border.Print)
+                    WholePt.JobNUpAllDocumentsContiguously.Border == Ptpc.RalvirixFeature.Border.On)
                 {
                     for (int y = 1; y < column; y++)
                     {
@@ -1551,7 +1551,7 @@ namespace Ralvirix.Pslib.Data
 
             // ここで用紙セット
             if (WholePt.PagePrintPaperSize.PagePrintPaperSizeName != null &&
-                WholePt.PagePrintPaperSize.PagePrintPaperSizeName != PagePrintPaperSizeName.Default)
+                WholePt.PagePrintPaperSize.PagePrintPaperSizeName != PagePrintPaperSizeName.SameAsPageMediaSize)
             {
                 // 通常でしか利用しないのでここで用紙データを変更する
                 paperSize.Width = WholePt.PagePrintPaperSize.Width.Value / 25400.0 * 96;
@@ -1579,7 +1579,7 @@ namespace Ralvirix.Pslib.Data
             if (paperSize.Width > paperSize.Height)
             {
                 // 冊子は左右開き
-                bookletOpen = (WholePt.JobBooklet.PageOrder != null && WholePt.JobBooklet.PageOrder == BookletPageOrder.LeftToRight)
+                bookletOpen = (WholePt.JobBooklet.PageOrder != null && WholePt.JobBooklet.PageOrder == BookletPageOrder.OpenToRightOrTop)
                           ? eBookletOpen.Right : eBookletOpen.Left;
                 bookletOreintation = PageOrientation.Portrait;
                 pageSize.Width = paperSize.Width / 2;
@@ -1659,7 +1659,7 @@ namespace Ralvirix.Pslib.Data
                 eRotate rotate = (bookletOreintation != mediaOrientation)
                                ? ((bookletOpen == eBookletOpen.Left) ? eRotate._270 : eRotate._90) : eRotate.None;
                 rotate = (WholePt.JobBooklet.MixedDirectionLayout != null && 
-                          WholePt.JobBooklet.MixedDirectionLayout == BookletMixedDirectionLayout.Enable) ? eRotate.None : rotate;
+                          WholePt.JobBooklet.MixedDirectionLayout == BookletMixedDirectionLayout.ReduceWithoutRotation) ? eRotate.None : rotate;
 
                 Point offset = new Point();
                 if (bookletOpen == eBookletOpen.Top)
@@ -2105,29 +2105,29 @@ namespace Ralvirix.Pslib.Data
 
             // ステイプル線作成
             if (WholePt.JobStapleAllDocuments != null &&
-                (WholePt.JobStapleAllDocuments == JobStapleAllDocuments.OneWayVertical || 
-                 WholePt.JobStapleAllDocuments == JobStapleAllDocuments.OneWayVertical90))
+                (WholePt.JobStapleAllDocuments == JobStapleAllDocuments.StapleTopRight || 
+                 WholePt.JobStapleAllDocuments == JobStapleAllDocuments.StapleTopLeft))
             {
-                double posX = WholePt.JobStapleAllDocuments == JobStapleAllDocuments.OneWayVertical90 ? 
+                double posX = WholePt.JobStapleAllDocuments == JobStapleAllDocuments.StapleTopLeft ? 
                                 STAPLE_MERGIN_DIAGONAL : paperSize.Width - STAPLE_MERGIN_DIAGONAL;
                 objectXml += string.Format(STAPLE_FORMAT, posX, 17.0078745, posX, 58.5826775);
                 objectXml += string.Format(STAPLE_FORMAT, posX - STAPLE_SIZE / 2, 27.40157525, posX + STAPLE_SIZE / 2, 48.18897675);
                 objectXml += string.Format(STAPLE_FORMAT, posX - STAPLE_SIZE / 2, 48.18897675, posX + STAPLE_SIZE / 2, 27.40157525);
             }
-            else if (WholePt.JobStapleAllDocuments != null && WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWaySlant)
+            else if (WholePt.JobStapleAllDocuments != null && WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TopLeftSlant)
             {
                 objectXml += string.Format(STAPLE_FORMAT, 48.18897675, 27.40157525, 27.40157525, 48.18897675);
             }
-            else if (WholePt.JobStapleAllDocuments != null && WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWaySlantVertical)
+            else if (WholePt.JobStapleAllDocuments != null && WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TopRightSlant)
             {
                 objectXml += string.Format(STAPLE_FORMAT, paperSize.Width - STAPLE_MERGIN_DIAGONAL - STAPLE_DIAGONAL, 27.40157525,
                                                      paperSize.Width - STAPLE_MERGIN_DIAGONAL + STAPLE_DIAGONAL, 48.18897675);
             }
             else if (WholePt.JobStapleAllDocuments != null && 
-                    (WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWayLeft ||
-                     WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWayRight))
+                    (WholePt.JobStapleAllDocuments == JobStapleAllDocuments.StapleDualLeft ||
+                     WholePt.JobStapleAllDocuments == JobStapleAllDocuments.StapleDualRight))
             {
-                double posX = WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWayLeft ? 
+                double posX = WholePt.JobStapleAllDocuments == JobStapleAllDocuments.StapleDualLeft ? 
                                 STAPLE_MERGIN_PARALLEL : paperSize.Width - STAPLE_MERGIN_PARALLEL;
                 // 中心から上下に配置
                 double distance = (paperSize.Height - STAPLE_DISTANCE) / 2;
@@ -2135,7 +2135,7 @@ namespace Ralvirix.Pslib.Data
                 distance = (paperSize.Height + STAPLE_DISTANCE) / 2;
                 objectXml += string.Format(STAPLE_FORMAT, posX, distance - STAPLE_SIZE / 2, posX, distance + STAPLE_SIZE / 2);
             }
-            else if (WholePt.JobStapleAllDocuments != null && WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWayTop)
+            else if (WholePt.JobStapleAllDocuments != null && WholePt.JobStapleAllDocuments == JobStapleAllDocuments.StapleDualTop)
             {
                 // 中心から左右に配置
                 double distance = (paperSize.Width - STAPLE_DISTANCE) / 2;
@@ -2144,8 +2144,8 @@ namespace Ralvirix.Pslib.Data
                 objectXml += string.Format(STAPLE_FORMAT, distance - STAPLE_SIZE / 2, 22.677165, distance + STAPLE_SIZE / 2, 22.677165);
             }
             else if (WholePt.JobStapleAllDocuments != null &&
-                    (WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWaySideLeft ||
-                     WholePt.JobStapleAllDocuments == JobStapleAllDocuments.TwoWaySideRight))
+                    (WholePt.JobStapleAllDocuments == JobStapleAllDocuments.SaddleStitch ||
+                     WholePt.JobStapleAllDocuments == JobStapleAllDocuments.SaddleStitchReverse))
             {
                 // 向きによって配置を立ててするのと横にするの変換する
                 if (paperSize.Width < paperSize.Height)
@@ -2165,23 +2165,23 @@ namespace Ralvirix.Pslib.Data
             }
 
             // パンチ穴開け作成
-            if (WholePt.JobHolePunch != null && WholePt.JobHolePunch == JobHolePunch.EightHoleJapanese1)
+            if (WholePt.JobHolePunch != null && WholePt.JobHolePunch == JobHolePunch.LeftTop)
             {
                 objectXml += GetPunchHole(PUNCH_DIAMETER_JP1,                //15.11811,
                                      PUNCH_MERGIN_JP1,                  //45.35433,
                                      PUNCH_MERGIN_JP1);                 //45.35433
             }
-            if (WholePt.JobHolePunch != null && (WholePt.JobHolePunch == JobHolePunch.EightHoleJapanese2 ||
-                                                 WholePt.JobHolePunch == JobHolePunch.EightHoleJapanese2Double ||
-                                                 WholePt.JobHolePunch == JobHolePunch.EightHoleJapanese3))
+            if (WholePt.JobHolePunch != null && (WholePt.JobHolePunch == JobHolePunch.Left2 ||
+                                                 WholePt.JobHolePunch == JobHolePunch.Right2 ||
+                                                 WholePt.JobHolePunch == JobHolePunch.Top2))
             {
                 double holeDiameter = PUNCH_DIAMETER_JP2;               // 22.677165;
                 double holePosition = PUNCH_DISTANCE_JP2;               // 302.362204
                 double holeHeigt = PUNCH_MERGIN_JP2;                    // 45.35433;
-                if (WholePt.JobHolePunch == JobHolePunch.EightHoleJapanese2 ||
-                    WholePt.JobHolePunch == JobHolePunch.EightHoleJapanese2Double)
+                if (WholePt.JobHolePunch == JobHolePunch.Left2 ||
+                    WholePt.JobHolePunch == JobHolePunch.Right2)
                 {
-                    double holeX = WholePt.JobHolePunch == JobHolePunch.EightHoleJapanese2 ? holeHeigt : paperSize.Width - holeHeigt;
+                    double holeX = WholePt.JobHolePunch == JobHolePunch.Left2 ? holeHeigt : paperSize.Width - holeHeigt;
                     objectXml += GetPunchHole(holeDiameter,
                                          holeX, (paperSize.Height - holePosition) / 2);
                     objectXml += GetPunchHole(holeDiameter,
@@ -2195,10 +2195,10 @@ namespace Ralvirix.Pslib.Data
                                          (paperSize.Width + holePosition) / 2, holeHeigt);
                 }
             }
-            if (WholePt.JobHolePunch != null && (WholePt.JobHolePunch == JobHolePunch.SixteenHoleUS3 ||
-                                                 WholePt.JobHolePunch == JobHolePunch.SixteenHoleUS3Double))
+            if (WholePt.JobHolePunch != null && (WholePt.JobHolePunch == JobHolePunch.Left3 ||
+                                                 WholePt.JobHolePunch == JobHolePunch.Right3))
             {
-                double holeX = WholePt.JobHolePunch == JobHolePunch.SixteenHoleUS3 ? PUNCH_MERGIN_US3 : paperSize.Width - PUNCH_MERGIN_US3;
+                double holeX = WholePt.JobHolePunch == JobHolePunch.Left3 ? PUNCH_MERGIN_US3 : paperSize.Width - PUNCH_MERGIN_US3;
                 objectXml += GetPunchHole(PUNCH_DIAMETER_US3,            // 30.23622,
                                      holeX, paperSize.Height / 2 - PUNCH_DISTANCE_US3);
                 objectXml += GetPunchHole(PUNCH_DIAMETER_US3,
@@ -2206,7 +2206,7 @@ namespace Ralvirix.Pslib.Data
                 objectXml += GetPunchHole(PUNCH_DIAMETER_US3,
                                      holeX, paperSize.Height / 2 + PUNCH_DISTANCE_US3);
             }
-            else if (WholePt.JobHolePunch != null && WholePt.JobHolePunch == JobHolePunch.SixteenHoleUS4)
+            else if (WholePt.JobHolePunch != null && WholePt.JobHolePunch == JobHolePunch.Top3)
             {
                 objectXml += GetPunchHole(PUNCH_DIAMETER_US3,
                                      paperSize.Width / 2 - PUNCH_DISTANCE_US3, PUNCH_MERGIN_US3);
@@ -2220,14 +2220,14 @@ namespace Ralvirix.Pslib.Data
             double multiplyXsub = 1;
             double multiplyYsub = 1;
             JobDuplexAllDocumentsDirection direction = ConvertDuplex();
-            if (direction != JobDuplexAllDocumentsDirection.None)
+            if (direction != JobDuplexAllDocumentsDirection.Off)
             {
                 Point[] lPt = new Point[2];          // 綴じ位置の線の座標
                 Point[] dPt = new Point[2];          // 点線の座標
 
                 switch (direction)
                 {
-                    case JobDuplexAllDocumentsDirection.Tumble:
+                    case JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop:
                         lPt[0].X = lPt[1].X = 7;
                         lPt[0].Y = dPt[0].Y = 5;
                         lPt[1].Y = dPt[1].Y = paperSize.Height - 5;
@@ -2238,7 +2238,7 @@ namespace Ralvirix.Pslib.Data
                         }
                         break;
 
-                    case JobDuplexAllDocumentsDirection.Rotate:
+                    case JobDuplexAllDocumentsDirection.LongEdgeRightOrTop:
                         lPt[0].X = lPt[1].X = paperSize.Width - 7;
                         lPt[0].Y = dPt[0].Y = 5;
                         lPt[1].Y = dPt[1].Y = paperSize.Height - 5;
@@ -2249,7 +2249,7 @@ namespace Ralvirix.Pslib.Data
                         }
                         break;
 
-                    case JobDuplexAllDocumentsDirection.Tumble90:
+                    case JobDuplexAllDocumentsDirection.ShortEdgeTopOrLeft:
                         lPt[0].X = dPt[0].X = 5;
                         lPt[1].X = dPt[1].X = paperSize.Width - 5;
                         lPt[0].Y = lPt[1].Y = 7;

@@ -9,6 +9,8 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
         public string ralvirix_prefix;
         public string xsi_prefix;
         public string xsd_prefix;
+        public readonly string psf_ns = PTPCDef.PSF_NAMESPACE;
+        public readonly string xsi_ns = PTPCDef.XSI_NAMESPACE;
 
         /// <summary>
         /// Get NamespaceManager object.
