@@ -2,6 +2,7 @@ using System;
 using Ralvirix.Pslib.Util;
 using System.Collections.Generic;
 using Ralvirix.ClientPortal.Workflow;
+using WebClient = Ralvirix.Pslib.Util.WebClient;
 
 namespace Ralvirix.ClientPortal.DrvInputParts
 {
