@@ -581,7 +581,7 @@ namespace Ralvirix.ClientPortal.PrintParts
                     switch (requestPT.JobDuplexAllDocumentsDirection)
                     {
                         case null:
-                        case JobDuplexAllDocumentsDirection.None:
+                        case JobDuplexAllDocumentsDirection.Unknown:
                         case JobDuplexAllDocumentsDirection.Off:
                             duplex = PRINTSETTING_MESSAGE_OFF;
                             break;
@@ -595,7 +595,7 @@ namespace Ralvirix.ClientPortal.PrintParts
                     switch (tmpBooklet)
                     {
                         case null:
-                        case JobBooklet.None:
+                        case JobBooklet.Unknown:
                         case JobBooklet.Off:
                             booklet = PRINTSETTING_MESSAGE_OFF;
                             break;
@@ -619,7 +619,7 @@ namespace Ralvirix.ClientPortal.PrintParts
                     {
                         case null:
                         case JobStapleAllDocuments.None:
-                        case JobStapleAllDocuments.Off:
+                        case JobStapleAllDocuments.Unknown:
                             staple = PRINTSETTING_MESSAGE_OFF;
                             break;
                         default:
@@ -688,7 +688,7 @@ namespace Ralvirix.ClientPortal.PrintParts
 
                     JobDuplexAllDocumentsDirection? duplex = wpt.JobDuplexAllDocumentsDirection;
                     info.Duplex = (duplex != JobDuplexAllDocumentsDirection.Off &&
-                        duplex != JobDuplexAllDocumentsDirection.None &&
+                        duplex != JobDuplexAllDocumentsDirection.Unknown &&
                         duplex != null) ? "1" : "0";
 
                     // PagesPerSheet == null means "1"

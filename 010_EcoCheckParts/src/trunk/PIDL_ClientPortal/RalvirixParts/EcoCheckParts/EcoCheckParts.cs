@@ -222,7 +222,8 @@ namespace Ralvirix.ClientPortal.EcoCheckParts
 
             if (wpt.JobDuplexAllDocumentsDirection != null)
             {
-                if (wpt.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.TwoSidedLongEdge)
+                if (wpt.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop ||
+                    wpt.JobDuplexAllDocumentsDirection == JobDuplexAllDocumentsDirection.LongEdgeRightOrTop)
                 {
                     return true;
                 }
@@ -250,7 +251,7 @@ namespace Ralvirix.ClientPortal.EcoCheckParts
 
             if (wpt.JobBooklet.Booklet != null)
             {
-                if (wpt.JobBooklet.Booklet == JobBooklet.On)
+                if (wpt.JobBooklet.Booklet == JobBooklet.Booklet || wpt.JobBooklet.Booklet == JobBooklet.MiniBook)
                 {
                     return true;
                 }

@@ -1,0 +1,65 @@
+using System.IO;
+using System.Reflection;
+using Ralvirix.ClientPortal.Workflow;
+using Ralvirix.ClientPortal.Workflow.PartsCreator;
+using Xunit;
+using Settings = Ralvirix.ClientPortal.RuleBasedApp.Program;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// What the EcoCheck condition and the Print action rest on that runs without WPF: their loading and preparation
+    /// (judging and printing read tickets through System.Printing).
+    /// </summary>
+    public class PrintAndEcoCheckPartsTests
+    {
+        [Fact]
+        public void TheFlowLoadsEcoCheckAndPrintByTypeAndPreparesThemFromTheirOptions()
+        {
+            string ruleFolder = TestEnvironment.NewFolder();
+            foreach (string option in new[] { "EcoCheckOption.xml", "RuleRedirectorOption.xml", "PrintOption.xml" })
+            {
+                File.Copy(Path.Combine(TestEnvironment.ExampleFolder, option), Path.Combine(ruleFolder, option));
+            }
+            string print = "<ActionParts><Actions><Action type=\"Print\"><Option>PrintOption.xml</Option></Action></Actions></ActionParts>";
+            string ruleFile = Path.Combine(ruleFolder, "RuleFile.xml");
+            File.WriteAllText(ruleFile, "<Rules><Input type=\"DrvInput\"/><RuleSet>"
+                + "<Rule id=\"1\" next=\"2\" start=\"true\" end=\"false\"><ConditionParts relation=\"AND\"><Conditions><Condition type=\"EcoCheck\"><Option>EcoCheckOption.xml</Option></Condition></Conditions></ConditionParts>"
+                + "<ActionParts><Actions><Action type=\"RuleRedirector\"><Option>RuleRedirectorOption.xml</Option></Action></Actions></ActionParts></Rule>"
+                + "<Rule id=\"2\" next=\"0\" start=\"false\" end=\"true\">" + print + "</Rule>"
+                + "<Rule id=\"3\" next=\"0\" start=\"false\" end=\"true\">" + print + "</Rule></RuleSet></Rules>");
+            Settings.SetAppSetting("RuleFileName", ruleFile);
+            string userFolder = TestEnvironment.NewFolder();
+            Settings.SetAppSetting("UserDataPath", userFolder);
+            Directory.CreateDirectory(Path.Combine(userFolder, "bindjob"));
+            File.WriteAllText(Path.Combine(userFolder, "bindjob", "left.xps"), "");
+
+            // As FlowManager's constructor prepares the parts, from the program's folder.
+            string currentDirectory = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(TestEnvironment.BinFolder);
+            var creator = new FlowPartsCreator();
+            creator.Initalize = true;
+            var ruleSets = creator.CreateRuleSetList(new JobEventHandle());
+            Directory.SetCurrentDirectory(currentDirectory);
+
+            IConditionPart ecoCheck = ruleSets[0].ConditionParts.Conditions[0];
+            Assert.Equal("Ralvirix.ClientPortal.EcoCheckParts.EcoCheckParts", ecoCheck.GetType().FullName);
+            object ecoOption = ecoCheck.GetType().GetProperty("Option", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ecoCheck);
+            Assert.Equal(true, ecoOption.GetType().GetProperty("CheckDuplex").GetValue(ecoOption));
+            Assert.Equal(false, ecoOption.GetType().GetProperty("CheckNUp").GetValue(ecoOption));
+
+            IActionPart printAction = ruleSets[1].ActionParts.Actions[0];
+            Assert.Equal("Ralvirix.ClientPortal.PrintParts.PrintParts", printAction.GetType().FullName);
+            object printOption = printAction.GetType().GetProperty("Option").GetValue(printAction);
+            Assert.Equal("Printer", printOption.GetType().GetProperty("PrinterName").GetValue(printOption));
+            Assert.Equal(true, printOption.GetType().GetProperty("OutputPrintLog").GetValue(printOption));
+            // Prepare clears the bind-job files a previous run left behind.
+            Assert.False(Directory.Exists(Path.Combine(userFolder, "bindjob")));
+
+            // Before each job FlowController initializes the action again; a vanished option file stops the rule.
+            Assert.True(printAction.Initialize());
+            File.Delete(Path.Combine(ruleFolder, "PrintOption.xml"));
+            Assert.False(printAction.Initialize());
+        }
+    }
+}
