@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Ralvirix.Pslib.Util;
 namespace Ralvirix.ClientPortal.RPSLibService
 {
     [DataContract]

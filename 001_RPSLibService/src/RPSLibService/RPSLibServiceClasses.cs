@@ -11,6 +11,7 @@ using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Web;
 using System.ServiceModel.Channels;
+using Ralvirix.Pslib.Util;
 
 namespace Ralvirix.ClientPortal.RPSLibService {
 class PrintDataSender {
