@@ -19,9 +19,9 @@ using System.Printing;
 
 namespace Ralvirix.ClientPortal.PrintDialogParts {
     public partial class EasySettingRegisterDialog : Window {
-        private const string IconImageColor = "Resources/USER_ICON_COLOR.PNG";
-        private const string IconImageMonoColor = "Resources/USER_ICON_2C.PNG";
-        private const string IconImageMono = "Resources/USER_ICON_BW.PNG";
+        private const string IconImageColor = "/Ralvirix.PrintDialogParts;component/Resources/USER_ICON_COLOR.PNG";
+        private const string IconImageMonoColor = "/Ralvirix.PrintDialogParts;component/Resources/USER_ICON_2C.PNG";
+        private const string IconImageMono = "/Ralvirix.PrintDialogParts;component/Resources/USER_ICON_BW.PNG";
 
         private string _helpFilePath;
         private ToolTip _toolTipName;
@@ -71,27 +71,27 @@ namespace Ralvirix.ClientPortal.PrintDialogParts {
             }
         }
 
-        public void setIcon(RalvirixFeature.WholePrintTicket wholePrintTicket) {
+        public void setIcon(WholePrintTicket wholePrintTicket) {
             if (wholePrintTicket.OutputColor == null) wholePrintTicket.OutputColor =  OutputColor.Unknown;
 
             if (wholePrintTicket.OutputColor.Value == OutputColor.Color) {
                 int planeCounter = 0;
-                if (PagePlaneSelectC.Output == wholePrintTicket.PagePlaneSelectC.GetValueOrDefault() &&
+                if (PagePlaneSelectC.On == wholePrintTicket.PagePlaneSelectC.GetValueOrDefault() &&
                     wholePrintTicket.PagePlaneSelectC.HasValue) {
                     planeCounter++;
                 }
 
-                if (PagePlaneSelectM.Output == wholePrintTicket.PagePlaneSelectM.GetValueOrDefault() &&
+                if (PagePlaneSelectM.On == wholePrintTicket.PagePlaneSelectM.GetValueOrDefault() &&
                     wholePrintTicket.PagePlaneSelectM.HasValue) {
                     planeCounter++;
                 }
 
-                if (PagePlaneSelectY.Output == wholePrintTicket.PagePlaneSelectY.GetValueOrDefault() &&
+                if (PagePlaneSelectY.On == wholePrintTicket.PagePlaneSelectY.GetValueOrDefault() &&
                     wholePrintTicket.PagePlaneSelectY.HasValue) {
                     planeCounter++;
                 }
 
-                if (PagePlaneSelectK.Output == wholePrintTicket.PagePlaneSelectK.GetValueOrDefault() &&
+                if (PagePlaneSelectK.On == wholePrintTicket.PagePlaneSelectK.GetValueOrDefault() &&
                     wholePrintTicket.PagePlaneSelectK.HasValue) {
                     planeCounter++;
                 }
@@ -230,5 +230,14 @@ namespace Ralvirix.ClientPortal.PrintDialogParts {
                 Close();
             }
         }
+    }
+
+    /// <summary>
+    /// Icon of an easy setting (EasySetting.IconType): colour, two colours or monochrome
+    /// </summary>
+    public enum IconTypeDef {
+        COLOR = 0,
+        MONO_COLOR = 1,
+        MONO = 2,
     }
 }

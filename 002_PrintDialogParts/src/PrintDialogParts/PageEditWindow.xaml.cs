@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Input;
 using System.Configuration;
 using System.Reflection;
-using Ralvirix.Pslib.Util.Security;
 using Ralvirix.Pslib.Data.RollUpDocument;
 using Ralvirix.Pslib.Util;
 using Ralvirix.PrintDialogParts.Strings;
@@ -124,6 +123,15 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             Previous = -1,
             Next = 1,
             Last = 2,
+        }
+
+        /// <summary>
+        /// Icon of the delete-page button (index into _deletePageImage)
+        /// </summary>
+        private enum IsImage
+        {
+            Disable = 0,
+            Enable = 1,
         }
 		#endregion
 		

@@ -264,8 +264,8 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
 
         private bool IsPageFormatContainsTotalPage(HeaderFooterProperties hf)
         {
-            if (hf.PageNumber.PageFormat == PageFormat.PageLetteredTotal ||
-                hf.PageNumber.PageFormat == PageFormat.PageNumberedTotal)
+            if (hf.PageNumber.PageFormat == PageFormat.JapanesePageNumberWithTotalPage ||
+                hf.PageNumber.PageFormat == PageFormat.OnlyNumberWithTotalPage)
                 return true;
 
             if (hf.PageNumber.PageFormat == PageFormat.Custom)
@@ -288,7 +288,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             _buttonPageNext.IsEnabled = _buttonPageLast.IsEnabled = (_currentIndex < _previewFixedDoc.FixedDocNum - 1) ? true : false;
 
             string message;
-            if ((_wholePt.JobBooklet.Booklet == JobBooklet.Saddle || _wholePt.JobBooklet.Booklet == JobBooklet.OnlyPrintOnSaddle))
+            if ((_wholePt.JobBooklet.Booklet == JobBooklet.Booklet || _wholePt.JobBooklet.Booklet == JobBooklet.MiniBook))
             {
                 if (_endJob)
                 {
@@ -307,7 +307,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
                             : string.Format(StrResources.StrPreviewPageBooklet_2, _currentIndex * 2, totalPageNumber, _currentIndex * 2 + 1, totalPageNumber);
                 }
             }
-            else if (_wholePt.JobDuplexAllDocumentsDirection != null && _wholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.DuplexTopBottom)
+            else if (_wholePt.JobDuplexAllDocumentsDirection != null && _wholePt.JobDuplexAllDocumentsDirection != JobDuplexAllDocumentsDirection.Off)
             {
                 message = string.Format(
                     _currentIndex % 2 == 0 ? StrResources.StrPreviewPageFront : StrResources.StrPreviewPageBack,
@@ -518,9 +518,9 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             //機能の組合せが不正で作成できない場合
             if (_isRalvirixPTPC)
             {
-                if ((_wholePt.JobBooklet.Booklet == null || _wholePt.JobBooklet.Booklet == JobBooklet.None)
+                if ((_wholePt.JobBooklet.Booklet == null || _wholePt.JobBooklet.Booklet == JobBooklet.Off)
                     && _previewFixedDoc.IsMixedSize
-                    && _wholePt.PagePrintPaperSize.PagePrintPaperSizeName == PagePrintPaperSizeName.Auto
+                    && _wholePt.PagePrintPaperSize.PagePrintPaperSizeName == PagePrintPaperSizeName.SameAsPageMediaSize
                     && ((_wholePt.JobStapleAllDocuments != null && _wholePt.JobStapleAllDocuments != JobStapleAllDocuments.None)
                         || (_wholePt.JobHolePunch != null && _wholePt.JobHolePunch != JobHolePunch.None)))
                 {

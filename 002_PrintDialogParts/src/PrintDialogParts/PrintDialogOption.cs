@@ -52,5 +52,9 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
     {
         internal static readonly string ROLL_UP_DOCUMENT = "RollUpDocument";
         internal static readonly string JOB_INFO_1 = "JobInfo1";
+        internal static readonly string OUTPUT = "Output";
+        internal static readonly string RALVIRIX_PRINT_TICKET = "RalvirixPrintTicket";
+        internal static readonly string PUBLIC_PRINT_TICKET = "PublicPrintTicket";
+        internal static readonly string INPUT_XPS_PAGE_PRINTTICKET = "InputXPSPagePrintTicketList";
     }
 }

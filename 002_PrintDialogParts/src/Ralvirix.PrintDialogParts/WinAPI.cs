@@ -9,6 +9,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
     internal static class WinAPI
     {
         public const int GWL_HINSTANCE = (-6);      //モジュールインスタンスハンドル
+        public const int GWL_HWNDPARENT = (-8);     //owner window handle
 
         public const int WH_CBT = 5;             //CBT用
         public const int HCBT_ACTIVATE = 5;      //ウィドウがアクティブになる直前

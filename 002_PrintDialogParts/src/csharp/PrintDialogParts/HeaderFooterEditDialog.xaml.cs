@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Diagnostics;
 using System.Drawing.Text;
@@ -245,7 +246,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
 
             result.Date.DateFormat = (DateFormat)_comboBoxDateForm.SelectedIndex;
 
-            result.Text.TextFormat = (bool)_radioDocName.IsChecked ? TextFormat.DocName : TextFormat.Custom;
+            result.Text.TextFormat = (bool)_radioDocName.IsChecked ? TextFormat.FileName : TextFormat.Custom;
             if (result.Text.TextFormat == TextFormat.Custom)
             {
                 result.Text.CustomText = _textBoxCharFormatEdit.Text;

@@ -11,7 +11,6 @@ using Ralvirix.PrintDialogParts.Strings;
 using Ralvirix.ClientPortal.Workflow;
 using Ralvirix.Pslib.Data;
 using Ralvirix.Pslib.Data.HeaderFooter;
-using Ralvirix.Pslib.Data.Width;
 using Ralvirix.Pslib.Util;
 
 namespace Ralvirix.ClientPortal.PrintDialogParts
