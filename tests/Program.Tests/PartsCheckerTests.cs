@@ -15,17 +15,13 @@ namespace Program.Tests
         private const string EcoCheck = "<ConditionParts relation=\"AND\"><Conditions><Condition type=\"EcoCheck\"><Option>EcoCheckOption.xml</Option></Condition></Conditions></ConditionParts>";
         private const string Redirect = "<ActionParts><Actions><Action type=\"RuleRedirector\"><Option>RuleRedirectorOption.xml</Option></Action></Actions></ActionParts>";
 
-        private readonly string _pluginFolder = TestEnvironment.NewFolder();
+        // The check looks for the plug-ins beside the program.
+        private readonly string _pluginFolder = TestEnvironment.BinFolder;
         private readonly string _ruleFolder = TestEnvironment.NewFolder();
         private readonly PartsChecker _checker = new PartsChecker();
 
         public PartsCheckerTests()
         {
-            // The check looks only for the plug-in files beside the program.
-            foreach (string type in new[] { "DrvInput", "EcoCheck", "RuleRedirector", "Print", "PrintDialog" })
-            {
-                File.WriteAllText(Path.Combine(_pluginFolder, "Ralvirix." + type + "Parts.dll"), "");
-            }
             foreach (string file in Directory.GetFiles(TestEnvironment.ExampleFolder))
             {
                 File.Copy(file, Path.Combine(_ruleFolder, Path.GetFileName(file)));
