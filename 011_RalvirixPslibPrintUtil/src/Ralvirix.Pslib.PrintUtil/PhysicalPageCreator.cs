@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Printing;
-using System.Windows.Xps.Packaging;
+using Ralvirix.Pslib.Data;
 using Ralvirix.Pslib.Ptpc.RalvirixFeature;
 using Ralvirix.Pslib.Util;
 
@@ -224,27 +223,18 @@ namespace Ralvirix.Pslib.PrintUtil
         }
 
         /// <summary>
-        /// Counts the fixed pages of all fixed documents of the xps file.
+        /// Counts the pages of the xps file.
         /// </summary>
         /// <returns>page count, null if the xps file cannot be read</returns>
         private int? GetPageCountFromXps()
         {
             try
             {
-                using (XpsDocument doc = new XpsDocument(_xpsFile, FileAccess.Read))
-                {
-                    int count = 0;
-                    foreach (IXpsFixedDocumentReader docReader in doc.FixedDocumentSequenceReader.FixedDocuments)
-                    {
-                        count += docReader.FixedPages.Count;
-                    }
-
-                    return count;
-                }
+                return XpsData.GetTotalPageCount(_xpsFile);
             }
-            catch (Exception e)
+            catch (XpsDataException)
             {
-                Logger.Error(string.Format("Cannot access document file. {0}", e.Message));
+                Logger.Error("Cannot access document file. " + _xpsFile);
                 return null;
             }
         }
