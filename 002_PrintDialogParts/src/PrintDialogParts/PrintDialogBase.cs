@@ -652,7 +652,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
         /// </summary>
         private void InitializePrinters()
         {
-            List<string> installedPrinters = System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<string>().ToList();
+            List<string> installedPrinters = PrintUtil.GetAvailablePrinters();
             foreach (PrinterInfo printerInfo in _option.PrinterList)
             {
                 if (!installedPrinters.Contains(printerInfo.Name))
