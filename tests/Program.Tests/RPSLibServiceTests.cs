@@ -49,11 +49,13 @@ namespace Program.Tests
                 key.SetValue("DataPath", dataPath);
             }
 
-            // The user's sender stops at once: its mailslots are Windows only.
+            // The user's sender stops at once: its mailslots are Windows only. It has ended before the monitor reads the registry,
+            // as Mono's registry can miss the key when two threads open and close it at once.
             DataManager datamanager = new DataManager("solution", "alice");
             PrintDataSender sender = (PrintDataSender)typeof(DataManager).GetField("_sender", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(datamanager);
             sender.StopPluginThread();
             datamanager._doneSenderWaitvents.Set();
+            Assert.True(((Thread)typeof(DataManager).GetField("_sendertrd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(datamanager)).Join(30000));
 
             SYSTEMTIME submitted = new SYSTEMTIME { wYear = 2024, wMonth = 5, wDay = 6, wHour = 7, wMinute = 8, wSecond = 9, wMilliseconds = 10 };
             ManualResetEvent done = new ManualResetEvent(false);
