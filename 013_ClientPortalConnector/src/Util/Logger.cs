@@ -28,11 +28,16 @@ namespace Ralvirix.Pslib.Util
         private static LogLevel _maxLevel = LogLevel.FATAL;
 
         /// <summary>
-        /// Set the folder of the log file. The file is named after the process.
+        /// Set the folder of the log file. The file is named after the process; with no folder no file is written.
         /// </summary>
         /// <param name="folder">Output folder of the log file</param>
         public static void SetLogfileName(string folder)
         {
+            if (string.IsNullOrEmpty(folder))
+            {
+                _logFileName = null;
+                return;
+            }
             Directory.CreateDirectory(folder);
             _logFileName = Path.Combine(folder, Process.GetCurrentProcess().ProcessName + ".log");
         }

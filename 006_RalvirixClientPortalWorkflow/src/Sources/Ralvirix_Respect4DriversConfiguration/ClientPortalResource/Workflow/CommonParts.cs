@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ralvirix.Pslib.PrintUtil;
 
 namespace Ralvirix.ClientPortal.Workflow
 {
