@@ -510,6 +510,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             {
                 return false;
             }
+            WholePrintTicket pagePt;
             try
             {
                 // the page's own PrintTicket file if the driver gave one, else the job's PrintTicket
@@ -523,11 +524,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
                 Stream stream = string.IsNullOrEmpty(pagePtFile)
                     ? (Stream)JobInfoUtil.GetPrintTicket(_jobInfo, PrintTicketKey).GetXmlStream()
                     : new MemoryStream(File.ReadAllBytes(pagePtFile));
-                WholePrintTicket pagePt = new WholePrintTicket(stream);
-                lock (_pagePtList)
-                {
-                    _pagePtList.Add(pagePt);
-                }
+                pagePt = new WholePrintTicket(stream);
             }
             catch (OutOfMemoryException)
             {
@@ -535,8 +532,13 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             }
             catch (Exception ex)
             {
-                Logger.Error(string.Format("The PrintTicket of page {0} cannot be read. {1}", pageNumber, ex.Message));
-                return false;
+                // every page keeps its place in the list: the printer defaults are used for it
+                Logger.Error(string.Format("The PrintTicket of page {0} cannot be read: the printer defaults are used. {1}", pageNumber, ex.Message));
+                pagePt = new WholePrintTicket(new PrintTicket().GetXmlStream());
+            }
+            lock (_pagePtList)
+            {
+                _pagePtList.Add(pagePt);
             }
             return true;
         }
@@ -628,6 +630,8 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
         protected void OnClickPrint(object sender, RoutedEventArgs e)
         {
             string printerName = SelectedPrinter.Name;
+            // the key is chosen as the Print action chooses the one it reads: by asking the printer
+            _isRalvirixPTPC = WholePrintCapabilities.IsSupportRalvirixFeaturePTPC(printerName);
             Logger.Info(string.Format("Print on {0} (PrintTicket key {1}).", printerName, PrintTicketKey));
 
             _jobInfo.ExtentionInfoCollection[PrintTicketKey] = new PrintTicket(_wholePt.GetXmlStream());
@@ -935,7 +939,13 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             _updating = true;
             try
             {
-                _sliderCopies.Value = _wholePt.CopyCount ?? 1;
+                int? copies = _wholePt.CopyCount;
+                _sliderCopies.Value = copies ?? 1;
+                if (copies.HasValue && copies.Value != (int)_sliderCopies.Value)
+                {
+                    // the slider keeps the copies within the printer's range: print what it shows
+                    _wholePt.CopyCount = (int)_sliderCopies.Value;
+                }
                 _textBoxCopies.Text = _sliderCopies.Value.ToString();
 
                 JobNUpAllDocumentsContiguouslySettings nup = _wholePt.JobNUpAllDocumentsContiguously ?? new JobNUpAllDocumentsContiguouslySettings();
