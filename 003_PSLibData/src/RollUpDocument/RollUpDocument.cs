@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Printing;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Documents.Serialization;
 using System.Windows.Media;
@@ -19,7 +20,7 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
     /// Bind-job document.
     /// Collects pages of one or more spooled XPS files, each page with its own PrintTicket, into documents,
     /// keeps their order and deletions, gives a page's size and brush for previews,
-    /// saves the result as an XPS file and prints it with the per-page PrintTickets.
+    /// saves the result as an XPS file and prints it with the per-page PrintTickets and the header and footer.
     /// The pages are read through the pack URIs of their XPS packages:
     /// the XPS files must stay open (XpsDocument) while this object is used.
     /// </summary>
@@ -247,8 +248,8 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
         }
 
         /// <summary>
-        /// Saves the documents as an XPS file at Uri, with PrintTicket as job PrintTicket
-        /// and the PrintTicket of each page.
+        /// Saves the documents as an XPS file at Uri, with PrintTicket as job PrintTicket,
+        /// the PrintTicket of each page and the header and footer.
         /// </summary>
         public void Save()
         {
@@ -263,8 +264,8 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
         }
 
         /// <summary>
-        /// Prints the documents on PrinterName, with PrintTicket as job PrintTicket
-        /// and the PrintTicket of each page merged onto it.
+        /// Prints the documents on PrinterName, with PrintTicket as job PrintTicket,
+        /// the PrintTicket of each page merged onto it and the header and footer.
         /// </summary>
         /// <param name="jobName">(I)name of the print job</param>
         public void Print(string jobName)
@@ -342,7 +343,8 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
 
         /// <summary>
         /// Writes the documents that have pages as one FixedDocumentSequence:
-        /// PrintTicket for the sequence, the PrintTicket of each page for its page.
+        /// PrintTicket for the sequence, the PrintTicket of each page for its page,
+        /// the header and footer drawn on the pages when enabled (counted over all documents, as the preview counts).
         /// </summary>
         /// <param name="writer">(I)writer to an XPS file or a print queue</param>
         /// <param name="printQueue">(I)print queue the writer prints on, to merge the page PrintTickets onto the job PrintTicket; null when saving to a file</param>
@@ -354,13 +356,23 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
                 documents = _documents.Where(pages => pages.Count > 0).Select(pages => new List<RollUpFixedPageItem>(pages)).ToList();
             }
 
+            int totalPageNum = documents.Sum(pages => pages.Count);
+            int pageNum = 0;
+            // A PageContent holds its loaded page weakly: the pages drawn on are kept until they are written.
+            List<FixedPage> headerFooterPages = new List<FixedPage>();
             FixedDocumentSequence fixedDocumentSequence = new FixedDocumentSequence();
             foreach (List<RollUpFixedPageItem> pages in documents)
             {
                 FixedDocument fixedDocument = new FixedDocument();
                 foreach (RollUpFixedPageItem page in pages)
                 {
-                    fixedDocument.Pages.Add(page.CreatePageContent());
+                    PageContent pageContent = page.CreatePageContent();
+                    pageNum++;
+                    if (HeaderFooterProperties.IsEnable)
+                    {
+                        headerFooterPages.Add(AppendHeaderFooter(pageContent, pageNum, totalPageNum));
+                    }
+                    fixedDocument.Pages.Add(pageContent);
                 }
                 DocumentReference documentReference = new DocumentReference();
                 documentReference.SetDocument(fixedDocument);
@@ -400,6 +412,71 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
             {
                 writer.Write(fixedDocumentSequence);
             }
+            GC.KeepAlive(headerFooterPages);
+        }
+
+        /// <summary>
+        /// Draws the header and footer on a page where the preview (PreviewFixedDoc) places them,
+        /// with its page numbers; a page out of the page number range gets none.
+        /// </summary>
+        /// <param name="pageContent">(I)PageContent of the page; its page is loaded and drawn on</param>
+        /// <param name="pageNum">(I)number of the page in the job, from 1</param>
+        /// <param name="totalPageNum">(I)number of pages of the job</param>
+        /// <returns>the page drawn on; null when it gets no header and footer</returns>
+        private FixedPage AppendHeaderFooter(PageContent pageContent, int pageNum, int totalPageNum)
+        {
+            HeaderFooterProperties hfProperties = HeaderFooterProperties;
+            int pageRangeStart = 1;
+            int pageRangeEnd = totalPageNum;
+            if (hfProperties.PageNumber.IsSpecifyPageNumberRange)
+            {
+                pageRangeStart = PreviewFixedDoc.GetPageRangeStart(hfProperties);
+                pageRangeEnd = PreviewFixedDoc.GetPageRangeEnd(hfProperties, totalPageNum);
+                if (pageNum < pageRangeStart || pageNum > pageRangeEnd)
+                {
+                    return null;
+                }
+            }
+            int startPageNum = hfProperties.PageNumber.StartPageNumber;
+            int page = PreviewFixedDoc.ApplyHFPropetiesToPageNum(pageNum, startPageNum, pageRangeStart);
+            int totalPage = PreviewFixedDoc.ApplyHFPropetiesToTotalPageNum(hfProperties, startPageNum, pageRangeStart, pageRangeEnd);
+
+            FixedPage fixedPage = pageContent.GetPageRoot(false);
+            HeaderFooterStringBuilder hfBuilder = new HeaderFooterStringBuilder(hfProperties);
+            AppendText(fixedPage, hfBuilder, Position.TopLeft, hfBuilder.GetTopLeftString(page, totalPage));
+            AppendText(fixedPage, hfBuilder, Position.TopCenter, hfBuilder.GetTopCenterString(page, totalPage));
+            AppendText(fixedPage, hfBuilder, Position.TopRight, hfBuilder.GetTopRightString(page, totalPage));
+            AppendText(fixedPage, hfBuilder, Position.BottomLeft, hfBuilder.GetBottomLeftString(page, totalPage));
+            AppendText(fixedPage, hfBuilder, Position.BottomCenter, hfBuilder.GetBottomCenterString(page, totalPage));
+            AppendText(fixedPage, hfBuilder, Position.BottomRight, hfBuilder.GetBottomRightString(page, totalPage));
+
+            // The serializer writes the page as it is laid out.
+            Size size = new Size(fixedPage.Width, fixedPage.Height);
+            fixedPage.Measure(size);
+            fixedPage.Arrange(new Rect(size));
+            fixedPage.UpdateLayout();
+            return fixedPage;
+        }
+
+        /// <summary>
+        /// Adds a header or footer text to a page, at its place (padding) and in its font.
+        /// </summary>
+        /// <param name="fixedPage">(I/O)page</param>
+        /// <param name="hfBuilder">(I)header and footer of the job</param>
+        /// <param name="position">(I)place of the text</param>
+        /// <param name="text">(I)text; nothing is added when it is empty</param>
+        private static void AppendText(FixedPage fixedPage, HeaderFooterStringBuilder hfBuilder, Position position, string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+            TextBlock textBlock = new TextBlock();
+            textBlock.Text = text;
+            textBlock.Padding = hfBuilder.GetThickness(fixedPage.Width, fixedPage.Height, position, text);
+            textBlock.FontFamily = new FontFamily(hfBuilder.FontName);
+            textBlock.FontSize = hfBuilder.FontSize;
+            fixedPage.Children.Add(textBlock);
         }
 
         /// <summary>

@@ -779,7 +779,7 @@ namespace Ralvirix.Pslib.Data
                         if (hfProperties.PageNumber.IsSpecifyPageNumberRange)
                         {
                             pageRangeStart = GetPageRangeStart(hfProperties);
-                            pageRangeEnd = GetPageRangeEnd(hfProperties);
+                            pageRangeEnd = GetPageRangeEnd(hfProperties, totalPageNum);
 
                             if (pageNum < pageRangeStart || pageNum > pageRangeEnd)
                             {
@@ -895,7 +895,7 @@ namespace Ralvirix.Pslib.Data
         /// <param name="startPageNum">(I)startPageNum</param>
         /// <param name="pageRangeStart">(I)pageRangeStart</param>
         /// <returns>現在のページ番号</returns>
-        private int ApplyHFPropetiesToPageNum(int pageNum, int startPageNum, int pageRangeStart)
+        internal static int ApplyHFPropetiesToPageNum(int pageNum, int startPageNum, int pageRangeStart)
         {
             return pageNum + startPageNum - pageRangeStart;
         }
@@ -908,7 +908,7 @@ namespace Ralvirix.Pslib.Data
         /// <param name="pageRangeStart">(I)pageRangeStart</param>
         /// <param name="pageRangeEnd">(I)pageRangeEnd</param>
         /// <returns>合計ページ枚数</returns>
-        private int ApplyHFPropetiesToTotalPageNum(HeaderFooterProperties hfProperties, int startPageNum, int pageRangeStart, int pageRangeEnd)
+        internal static int ApplyHFPropetiesToTotalPageNum(HeaderFooterProperties hfProperties, int startPageNum, int pageRangeStart, int pageRangeEnd)
         {
             int totalPageNum = 0;
             if (hfProperties.PageNumber.IsSpecifyTotalPageNumber)
@@ -2385,7 +2385,7 @@ namespace Ralvirix.Pslib.Data
         /// </summary>
         /// <param name="hfProperties">(I)hfProperties</param>
         /// <returns>page range start</returns>
-        private int GetPageRangeStart(Data.HeaderFooter.HeaderFooterProperties hfProperties)
+        internal static int GetPageRangeStart(Data.HeaderFooter.HeaderFooterProperties hfProperties)
         {
             int? pageRangeStart = hfProperties.PageNumber.PageNumberRangeStartNumber;
             if (pageRangeStart == null)
@@ -2400,13 +2400,14 @@ namespace Ralvirix.Pslib.Data
         /// Get page range end
         /// </summary>
         /// <param name="hfProperties">(I)hfProperties</param>
+        /// <param name="totalPageNum">(I)number of pages of the job</param>
         /// <returns>page range end</returns>
-        private int GetPageRangeEnd(Data.HeaderFooter.HeaderFooterProperties hfProperties)
+        internal static int GetPageRangeEnd(Data.HeaderFooter.HeaderFooterProperties hfProperties, int totalPageNum)
         {
             int? pageRangeEnd = hfProperties.PageNumber.PageNumberRangeEndNumber;
             if (pageRangeEnd == null)
             {   // If don't specify page range end, use last page number.
-                pageRangeEnd = _pageXmlIndexList.Count;
+                pageRangeEnd = totalPageNum;
             }
             return pageRangeEnd.Value;
         }
