@@ -425,30 +425,19 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
         /// <returns>the page drawn on; null when it gets no header and footer</returns>
         private FixedPage AppendHeaderFooter(PageContent pageContent, int pageNum, int totalPageNum)
         {
-            HeaderFooterProperties hfProperties = HeaderFooterProperties;
-            int pageRangeStart = 1;
-            int pageRangeEnd = totalPageNum;
-            if (hfProperties.PageNumber.IsSpecifyPageNumberRange)
+            if (!PreviewFixedDoc.ApplyHFPropetiesToPageNums(HeaderFooterProperties, ref pageNum, ref totalPageNum))
             {
-                pageRangeStart = PreviewFixedDoc.GetPageRangeStart(hfProperties);
-                pageRangeEnd = PreviewFixedDoc.GetPageRangeEnd(hfProperties, totalPageNum);
-                if (pageNum < pageRangeStart || pageNum > pageRangeEnd)
-                {
-                    return null;
-                }
+                return null;
             }
-            int startPageNum = hfProperties.PageNumber.StartPageNumber;
-            int page = PreviewFixedDoc.ApplyHFPropetiesToPageNum(pageNum, startPageNum, pageRangeStart);
-            int totalPage = PreviewFixedDoc.ApplyHFPropetiesToTotalPageNum(hfProperties, startPageNum, pageRangeStart, pageRangeEnd);
 
             FixedPage fixedPage = pageContent.GetPageRoot(false);
-            HeaderFooterStringBuilder hfBuilder = new HeaderFooterStringBuilder(hfProperties);
-            AppendText(fixedPage, hfBuilder, Position.TopLeft, hfBuilder.GetTopLeftString(page, totalPage));
-            AppendText(fixedPage, hfBuilder, Position.TopCenter, hfBuilder.GetTopCenterString(page, totalPage));
-            AppendText(fixedPage, hfBuilder, Position.TopRight, hfBuilder.GetTopRightString(page, totalPage));
-            AppendText(fixedPage, hfBuilder, Position.BottomLeft, hfBuilder.GetBottomLeftString(page, totalPage));
-            AppendText(fixedPage, hfBuilder, Position.BottomCenter, hfBuilder.GetBottomCenterString(page, totalPage));
-            AppendText(fixedPage, hfBuilder, Position.BottomRight, hfBuilder.GetBottomRightString(page, totalPage));
+            HeaderFooterStringBuilder hfBuilder = new HeaderFooterStringBuilder(HeaderFooterProperties);
+            AppendText(fixedPage, hfBuilder, Position.TopLeft, hfBuilder.GetTopLeftString(pageNum, totalPageNum));
+            AppendText(fixedPage, hfBuilder, Position.TopCenter, hfBuilder.GetTopCenterString(pageNum, totalPageNum));
+            AppendText(fixedPage, hfBuilder, Position.TopRight, hfBuilder.GetTopRightString(pageNum, totalPageNum));
+            AppendText(fixedPage, hfBuilder, Position.BottomLeft, hfBuilder.GetBottomLeftString(pageNum, totalPageNum));
+            AppendText(fixedPage, hfBuilder, Position.BottomCenter, hfBuilder.GetBottomCenterString(pageNum, totalPageNum));
+            AppendText(fixedPage, hfBuilder, Position.BottomRight, hfBuilder.GetBottomRightString(pageNum, totalPageNum));
 
             // The serializer writes the page as it is laid out.
             Size size = new Size(fixedPage.Width, fixedPage.Height);

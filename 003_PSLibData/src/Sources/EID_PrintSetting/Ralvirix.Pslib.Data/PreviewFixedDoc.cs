@@ -773,26 +773,8 @@ namespace Ralvirix.Pslib.Data
                         int totalPageNum = _pageXmlIndexList.Count;
                         int pageNum = fixedDocPage + 1 + i;
 
-                        bool isAppended = true;
-                        int pageRangeStart = 1;
-                        int pageRangeEnd = totalPageNum;
-                        if (hfProperties.PageNumber.IsSpecifyPageNumberRange)
+                        if (ApplyHFPropetiesToPageNums(hfProperties, ref pageNum, ref totalPageNum))
                         {
-                            pageRangeStart = GetPageRangeStart(hfProperties);
-                            pageRangeEnd = GetPageRangeEnd(hfProperties, totalPageNum);
-
-                            if (pageNum < pageRangeStart || pageNum > pageRangeEnd)
-                            {
-                                isAppended = false;
-                            }
-                        }
-
-                        if (isAppended)
-                        {
-                            int startPageNum = hfProperties.PageNumber.StartPageNumber;
-                            pageNum = ApplyHFPropetiesToPageNum(pageNum, startPageNum, pageRangeStart);
-                            totalPageNum = ApplyHFPropetiesToTotalPageNum(hfProperties, startPageNum, pageRangeStart, pageRangeEnd);
-
                             int mediaIndex = pageIndexList[i];
                             Logger.Debug(string.Format("AppendHeaderFooter => mediaIndex = {0}, WidthPixel = {1}, HieghtPixel = {2}",
                                                        mediaIndex, _pageXmlList[mediaIndex].WidthPixel, _pageXmlList[mediaIndex].HeightPixel));
@@ -889,13 +871,42 @@ namespace Ralvirix.Pslib.Data
        }
 
         /// <summary>
+        /// HeaderFotterのPropertiesをページ番号と合計ページ枚数へ反映させるメソッドです。
+        /// 印刷(RollUpDocument)もこのページ番号を使います。
+        /// </summary>
+        /// <param name="hfProperties">(I)Properties</param>
+        /// <param name="pageNum">(I/O)ページ番号 (1～)</param>
+        /// <param name="totalPageNum">(I/O)合計ページ枚数</param>
+        /// <returns>ページ番号の範囲内のとき、TRUE</returns>
+        internal static bool ApplyHFPropetiesToPageNums(HeaderFooterProperties hfProperties, ref int pageNum, ref int totalPageNum)
+        {
+            int pageRangeStart = 1;
+            int pageRangeEnd = totalPageNum;
+            if (hfProperties.PageNumber.IsSpecifyPageNumberRange)
+            {
+                pageRangeStart = GetPageRangeStart(hfProperties);
+                pageRangeEnd = GetPageRangeEnd(hfProperties, totalPageNum);
+
+                if (pageNum < pageRangeStart || pageNum > pageRangeEnd)
+                {
+                    return false;
+                }
+            }
+
+            int startPageNum = hfProperties.PageNumber.StartPageNumber;
+            pageNum = ApplyHFPropetiesToPageNum(pageNum, startPageNum, pageRangeStart);
+            totalPageNum = ApplyHFPropetiesToTotalPageNum(hfProperties, startPageNum, pageRangeStart, pageRangeEnd);
+            return true;
+        }
+
+        /// <summary>
         /// HeaderFotterのPropertiesをページ番号へ反映させるメソッドです。
         /// </summary>
         /// <param name="pageNum">(I)現在のページ番号</param>
         /// <param name="startPageNum">(I)startPageNum</param>
         /// <param name="pageRangeStart">(I)pageRangeStart</param>
         /// <returns>現在のページ番号</returns>
-        internal static int ApplyHFPropetiesToPageNum(int pageNum, int startPageNum, int pageRangeStart)
+        private static int ApplyHFPropetiesToPageNum(int pageNum, int startPageNum, int pageRangeStart)
         {
             return pageNum + startPageNum - pageRangeStart;
         }
@@ -908,7 +919,7 @@ namespace Ralvirix.Pslib.Data
         /// <param name="pageRangeStart">(I)pageRangeStart</param>
         /// <param name="pageRangeEnd">(I)pageRangeEnd</param>
         /// <returns>合計ページ枚数</returns>
-        internal static int ApplyHFPropetiesToTotalPageNum(HeaderFooterProperties hfProperties, int startPageNum, int pageRangeStart, int pageRangeEnd)
+        private static int ApplyHFPropetiesToTotalPageNum(HeaderFooterProperties hfProperties, int startPageNum, int pageRangeStart, int pageRangeEnd)
         {
             int totalPageNum = 0;
             if (hfProperties.PageNumber.IsSpecifyTotalPageNumber)
@@ -2385,7 +2396,7 @@ namespace Ralvirix.Pslib.Data
         /// </summary>
         /// <param name="hfProperties">(I)hfProperties</param>
         /// <returns>page range start</returns>
-        internal static int GetPageRangeStart(Data.HeaderFooter.HeaderFooterProperties hfProperties)
+        private static int GetPageRangeStart(Data.HeaderFooter.HeaderFooterProperties hfProperties)
         {
             int? pageRangeStart = hfProperties.PageNumber.PageNumberRangeStartNumber;
             if (pageRangeStart == null)
@@ -2402,7 +2413,7 @@ namespace Ralvirix.Pslib.Data
         /// <param name="hfProperties">(I)hfProperties</param>
         /// <param name="totalPageNum">(I)number of pages of the job</param>
         /// <returns>page range end</returns>
-        internal static int GetPageRangeEnd(Data.HeaderFooter.HeaderFooterProperties hfProperties, int totalPageNum)
+        private static int GetPageRangeEnd(Data.HeaderFooter.HeaderFooterProperties hfProperties, int totalPageNum)
         {
             int? pageRangeEnd = hfProperties.PageNumber.PageNumberRangeEndNumber;
             if (pageRangeEnd == null)
