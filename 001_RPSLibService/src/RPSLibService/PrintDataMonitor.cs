@@ -82,7 +82,10 @@ namespace Ralvirix.ClientPortal.RPSLibService
                 }
             }
             _MonitorJobEventList.Clear();
-            _MonitorJobEventListWork.Clear();
+            lock (_MonitorJobEventListWork.SyncRoot)
+            {
+                _MonitorJobEventListWork.Clear();
+            }
 
             _doneMonitorEvent.Set();
         }
@@ -94,6 +97,8 @@ namespace Ralvirix.ClientPortal.RPSLibService
 
         public void MoveJobEventData()
         {
+            lock (_MonitorJobEventListWork.SyncRoot)
+            {
             int listcount = _MonitorJobEventListWork.Count;
 
             for (int i = 0; i < listcount; i++)
@@ -109,6 +114,7 @@ namespace Ralvirix.ClientPortal.RPSLibService
             }
 
             return;
+            }
         }
 
         public void AddJobEventWork(UInt32 jobid, string @event, SYSTEMTIME Submitted)
@@ -118,7 +124,10 @@ namespace Ralvirix.ClientPortal.RPSLibService
             info.@event = @event;
             info.Submitted = Submitted;
             info.inittime = DateTime.Now;
-            _MonitorJobEventListWork.Add(info);
+            lock (_MonitorJobEventListWork.SyncRoot)
+            {
+                _MonitorJobEventListWork.Add(info);
+            }
 
         }
 
