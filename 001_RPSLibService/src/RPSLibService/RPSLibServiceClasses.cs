@@ -46,7 +46,7 @@ class PrintDataSender {
 
 	while(_bLoop){
 		while(_bLoop){
-			if(_datamanager._doneSenderWaitvents.WaitOne(20000))
+			if(_datamanager._doneSenderWaitvents.WaitOne(20000) || _datamanager.SendDataQueue.Count > 0)
 				break;
 		}
 		while(_datamanager.SendDataQueue.Count > 0 || RestartData.Count > 0){
@@ -232,10 +232,7 @@ class PrintDataSender {
 			if(restartdataque.Count > 0)
 			{
 				datamanager._doneRestartWaitvents.Reset();
-                foreach (PrintDataAnalyzer p in datamanager.SendDataQueue)
-				{
-					restartdataque.Enqueue(p);
-				}
+				Queue newdata = new Queue(datamanager.SendDataQueue);
 				datamanager.SendDataQueue.Clear();
                 foreach (PrintDataAnalyzer p in restartdataque)
 				{
@@ -254,6 +251,10 @@ class PrintDataSender {
 							datamanager.SendDataQueue.Enqueue(p);
 						}
 					}
+				}
+				foreach (PrintDataAnalyzer p in newdata)
+				{
+					datamanager.SendDataQueue.Enqueue(p);
 				}
 				datamanager._doneRestartWaitvents.Set();
 			}
