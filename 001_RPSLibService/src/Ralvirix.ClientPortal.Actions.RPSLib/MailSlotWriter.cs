@@ -24,6 +24,7 @@ namespace Ralvirix.ClientPortal.RPSLibService
                             
         private SafeFileHandle _handleMailslot;   //CreateFile用ファイルハンドル
         private bool _usemailslot;    //送信ポート有無
+        private FileStream _mailslotStream;   //書き込み用ストリーム
 
         [DllImport("KERNEL32.DLL", EntryPoint = "CreateFile", SetLastError = true)]
         static extern SafeFileHandle CreateFile(
@@ -77,6 +78,7 @@ namespace Ralvirix.ClientPortal.RPSLibService
                 return false;
             }
 
+            _mailslotStream = null;
             _usemailslot = true;
             return true;
         }
@@ -115,10 +117,14 @@ namespace Ralvirix.ClientPortal.RPSLibService
 
             try
             {
-                using (FileStream filestream = new FileStream(_handleMailslot, FileAccess.ReadWrite))
+                if (_mailslotStream == null)
+                {
+                    _mailslotStream = new FileStream(_handleMailslot, FileAccess.ReadWrite);
+                }
                 {
                     byte[] bWritedata = Encoding.Unicode.GetBytes(writedata);
-                    filestream.Write(bWritedata, 0, bWritedata.Length);
+                    _mailslotStream.Write(bWritedata, 0, bWritedata.Length);
+                    _mailslotStream.Flush();
                 }
 
                 return true;
