@@ -704,7 +704,7 @@ namespace Ralvirix.ClientPortal.RPSLibService
 
             try
             {
-                using (StreamWriter sw = new StreamWriter(string.Format(@"{0}\{1}.list", datapath, _pluginname)))
+                using (StreamWriter sw = new StreamWriter(string.Format(@"{0}\{1}.list", datapath, _pluginname), true))
                 {
                     _savefileary.Add(string.Format(@"{0}\{1}.list", datapath, _pluginname));
 
