@@ -69,6 +69,11 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
         /// </summary>
         private List<int> _pageNumberList = new List<int>();
 
+        /// <summary>
+        /// _pageNumberList/_endJob/_initializedの排他用オブジェクト
+        /// </summary>
+        private readonly object _initLock = new object();
+
 
         /// <summary>
         /// PrintDialogインスタンスからの各通知を受け取るイベントハンドラクラス
@@ -111,7 +116,10 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
         {
             Logger.Debug("!!!Prepare()-IN!!!");
 
-            CheckParams(false);
+            if (!CheckParams(false))
+            {
+                return false;
+            }
 
             //デフォルトプリンタ名
             string defaultPrinterName = (Option.PrinterList.Count != 0) ? Option.PrinterList[0].Name : null;
@@ -359,20 +367,23 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
 
             printDialog.Initialize(_jobEventHandler, Option, JobInfo);
 
-            // OnAddedPage待ち時にリストに格納された全ページを通知
-            for (int i = 0; i < _pageNumberList.Count; i++)
+            lock (_initLock)
             {
-                _jobEventHandler.NotifyPageAdded(_pageNumberList[i]);
-            }
-            _pageNumberList.Clear();
+                // OnAddedPage待ち時にリストに格納された全ページを通知
+                for (int i = 0; i < _pageNumberList.Count; i++)
+                {
+                    _jobEventHandler.NotifyPageAdded(_pageNumberList[i]);
+                }
+                _pageNumberList.Clear();
 
-            // OnEndJob待ちにJobを終了
-            if (_endJob)
-            {
-                _jobEventHandler.NotifyJobEnd(_jobInfo);
-            }
+                // OnEndJob待ちにJobを終了
+                if (_endJob)
+                {
+                    _jobEventHandler.NotifyJobEnd(_jobInfo);
+                }
 
-            _initialized = true;
+                _initialized = true;
+            }
 
             Logger.Debug("Initialized");
 
@@ -451,15 +462,18 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
                 Logger.Debug("OnAddedPage():_manualEventInitialized.WaitOne().....return");
 
 
-                if (!_initialized)
+                lock (_initLock)
                 {
-                    //まだ初期化されていない場合は、ページNoの通知を抑止して、通知待ちページNo.のリストに保持しておく
-                    _pageNumberList.Add(pageNumber);
-                }
-                else
-                {
-                    // ページの追加を通知する
-                    _jobEventHandler.NotifyPageAdded(pageNumber);
+                    if (!_initialized)
+                    {
+                        //まだ初期化されていない場合は、ページNoの通知を抑止して、通知待ちページNo.のリストに保持しておく
+                        _pageNumberList.Add(pageNumber);
+                    }
+                    else
+                    {
+                        // ページの追加を通知する
+                        _jobEventHandler.NotifyPageAdded(pageNumber);
+                    }
                 }
 
 
@@ -488,19 +502,22 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
 
                 // ジョブが外部から終了された。画面を閉じる
 
-                if (!_initialized)
+                lock (_initLock)
                 {
-                    //まだ初期化されていない場合は、UI終了通知の抑止して、
-                    //初期化完了後に通知するがページ追加の値をリストに保持しておく
+                    if (!_initialized)
+                    {
+                        //まだ初期化されていない場合は、UI終了通知の抑止して、
+                        //初期化完了後に通知するがページ追加の値をリストに保持しておく
 
-                    //ページ追加イベントは初期化完了まで待たされているから、初期化されていない時にこの処理に来たら、
-                    //必ず通知待ちページNo.のリストに情報が保持されている。
-                    _endJob = true;
-                }
-                else
-                {
-                    // ジョブ終了を通知する
-                    _jobEventHandler.NotifyJobEnd(_jobInfo);
+                        //ページ追加イベントは初期化完了まで待たされているから、初期化されていない時にこの処理に来たら、
+                        //必ず通知待ちページNo.のリストに情報が保持されている。
+                        _endJob = true;
+                    }
+                    else
+                    {
+                        // ジョブ終了を通知する
+                        _jobEventHandler.NotifyJobEnd(_jobInfo);
+                    }
                 }
 
 
