@@ -886,6 +886,8 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
                 Logger.Debug("OnClosing-Start");
                 base.OnClosing(e);
                 this.LoadSaveWindowState(false);
+                if (!e.Cancel && IsResult == PAGEEDIT_CANCEL)
+                    _rollUpDocument.ResetNewPageIndex(0);
             }
             catch (Exception ex)
             {
