@@ -255,7 +255,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
                 result.Text.CustomText = "";
             }
 
-            result.FontName = _comboBoxFont.SelectedValue.ToString();
+            result.FontName = _comboBoxFont.SelectedValue != null ? _comboBoxFont.SelectedValue.ToString() : result.FontName;
             result.FontSize = double.Parse(_textBoxSize.Text);
             result.Margin = double.Parse(_textBoxPosition.Text);
 
@@ -1000,12 +1000,17 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             }
             else
             {
-                if (int.Parse(_textBoxSize.Text) < 8)
+                int size;
+                if (!int.TryParse(_textBoxSize.Text, out size))
+                {
+                    _textBoxSize.Text = string.Format("{0}", _sliderSize.Value);
+                }
+                else if (size < 8)
                 {
                     _textBoxSize.Text = "8";
                     _sliderSize.Value = 8;
                 }
-                else if (int.Parse(_textBoxSize.Text) > 72)
+                else if (size > 72)
                 {
                     _textBoxSize.Text = "72";
                     _sliderSize.Value = 72;
@@ -1063,12 +1068,17 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
             }
             else
             {
-                if (int.Parse(_textBoxPosition.Text) < 6)
+                int position;
+                if (!int.TryParse(_textBoxPosition.Text, out position))
+                {
+                    _textBoxPosition.Text = string.Format("{0}", _sliderPosition.Value);
+                }
+                else if (position < 6)
                 {
                     _textBoxPosition.Text = "6";
                     _sliderPosition.Value = 6;
                 }
-                else if (int.Parse(_textBoxPosition.Text) > 40)
+                else if (position > 40)
                 {
                     _textBoxPosition.Text = "40";
                     _sliderPosition.Value = 40;
