@@ -65,7 +65,8 @@ namespace Ralvirix.Pslib.Data
         #region 通常形式(Bitmap,WMF,EMF)のモノクロ化
         private static void MakeGrayImage(string colorFile, string grayFile, string sExtension)
         {
-            Bitmap orgImage = (Bitmap)Image.FromFile(colorFile, true);
+            Image loadedImage = Image.FromFile(colorFile, true);
+            Bitmap orgImage = loadedImage as Bitmap ?? new Bitmap(loadedImage);
 
             float[][] pts = null;
             pts = new float[][]
@@ -125,6 +126,7 @@ namespace Ralvirix.Pslib.Data
 
             normalWork.Dispose();
             orgImage.Dispose();
+            loadedImage.Dispose();
         }
         #endregion 通常形式(Bitmap,WMF,EMF)のモノクロ化
     }
