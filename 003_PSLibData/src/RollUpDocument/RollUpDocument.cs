@@ -256,6 +256,10 @@ namespace Ralvirix.Pslib.Data.RollUpDocument
             string path = Uri.LocalPath;
             Logger.Debug(string.Format("RollUpDocument.Save():{0}", path));
 
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
             using (XpsDocument xpsDocument = new XpsDocument(path, FileAccess.ReadWrite))
             {
                 XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(xpsDocument);
