@@ -740,6 +740,8 @@ namespace Ralvirix.Pslib.Data
         public FixedDocument GetPreviewFixedDoc(int index, bool previewRefresh, HeaderFooterProperties hfProperties = null)
         {
             _semaphore.WaitOne();
+            try
+            {
 
             Logger.Debug("GetPreviewFixedDoc -Start");
             if (previewRefresh)
@@ -863,6 +865,7 @@ namespace Ralvirix.Pslib.Data
             {
                 Logger.Debug(string.Format("XamlParseException : {0}", xpe.Message));
                 return null;
+            }
             }
             finally
             {
