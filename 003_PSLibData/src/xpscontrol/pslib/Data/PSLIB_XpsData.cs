@@ -392,7 +392,7 @@ namespace Ralvirix.Pslib.Data
 
             watermarkBox.FontFamily = new FontFamily("Times New Roman");
             watermarkBox.FontSize = 144;
-            watermarkBox.LayoutTransform = new RotateTransform(width / 2, height / 2, 45);
+            watermarkBox.LayoutTransform = new RotateTransform(45, width / 2, height / 2);
 
             return watermarkBox;
         }
@@ -422,7 +422,7 @@ namespace Ralvirix.Pslib.Data
                             Canvas canvas = new Canvas();
                             canvas.Width = 100;
                             canvas.Height = 100;
-                            canvas.Background = Brushes.Pink;
+                            canvas.Background = Brushes.Transparent;
                             page.Children.Add(canvas);
 
                             double width = page.Width;
@@ -623,6 +623,8 @@ namespace Ralvirix.Pslib.Data
             BackupXpsFile = XpsFile + "_back";
             File.Copy(XpsFile, BackupXpsFile, true);
             replaceFile(TmpXpsFile, XpsFile, BackupXpsFile);
+            File.Delete(TmpXpsFile);
+            TmpXpsFile = null;
         }
 
         private void replaceFile(string sourceFileName, string destinationFileName, string destinationBackupFileName)
@@ -727,7 +729,7 @@ namespace Ralvirix.Pslib.Data
             }
             else
             {
-                if (pageIndex < xpsDataTextReader.CompletedTextCachePageIndex)
+                if (pageIndex >= xpsDataTextReader.CompletedTextCachePageIndex)
                 {
                     Logger.Debug(string.Format("The {0}th page index data have not been created yet.", pageIndex));
                     throw new XpsDataException(string.Format("The {0}th page index data have not been created yet.",pageIndex)
@@ -779,15 +781,15 @@ namespace Ralvirix.Pslib.Data
         /// <returns>A bool value which indicates the result.</returns>
         public bool SearchText(string keyword, int? documentIndex, int? pageIndex)
         {
-            System.Windows.MessageBox.Show("SearchText called");
+            Logger.Debug("SearchText called");
             if (IsXpsFileSet())
             {
                 string text = "";
                 using (XpsDocument doc = new XpsDocument(XpsFile, FileAccess.Read))
                 {
-                    System.Windows.MessageBox.Show("Create XpsDocument");
+                    Logger.Debug("Create XpsDocument");
                     text = xpsDataTextReader.GetText(doc, documentIndex, pageIndex);
-                    System.Windows.MessageBox.Show(text);
+                    Logger.Debug(text);
                 }
                 if (IsIgnoreCase)
                 {
