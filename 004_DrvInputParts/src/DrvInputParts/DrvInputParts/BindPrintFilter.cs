@@ -517,7 +517,14 @@ namespace Ralvirix.ClientPortal.DrvInputParts
                 if (jobCount != 0 )
                 {
                     // SCシーケンスがあるので、入力ジョブが5ジョブでも、SCを通すと6ジョブあったりする
-                    endJobDelegate(bindid, apbpi.LastEndJobInfo);
+                    if (!apbpi.IsJobCanceled)
+                    {
+                        endJobDelegate(bindid, apbpi.LastEndJobInfo);
+                    }
+                    else
+                    {
+                        cancelJobDelegate(bindid, apbpi.LastEndJobInfo);
+                    }
                 }
                 apbpi.IsJobEnd = true;
                 if (bindid == _currentBindId)
