@@ -88,7 +88,7 @@ namespace Ralvirix.ClientPortal.DrvInputParts
             if (!CheckXPSFileExist(fileName))
             {
                 Logger.Error(String.Format("File {0} is not exist.", fileName));
-                return;
+                throw new FileNotFoundException(String.Format("File {0} is not exist.", fileName), fileName);
             }
 
             int documentIndex = 0;
@@ -107,6 +107,7 @@ namespace Ralvirix.ClientPortal.DrvInputParts
 
                     FixedDocumentSequence documentSequenceRoot = xpsDocument.GetFixedDocumentSequence();
 
+                    var pendingPages = new List<Action>();
                     int docuCounter = 0;
                     foreach (DocumentReference documentReference in documentSequenceRoot.References)
                     {
@@ -145,19 +146,28 @@ namespace Ralvirix.ClientPortal.DrvInputParts
 
                             var fixedPage = pageContent.GetPageRoot(true);
 
-                            documentRollUp.AddPage(
+                            var pageSource = pageContent.Source;
+                            var pageBaseUri = ((System.Windows.Markup.IUriContext)pageContent).BaseUri;
+                            int pageDocuIndex = docuCounter;
+                            int pageIndex = pageCounter;
+                            PrintTicket pagePrintTicket = printTicket;
+                            pendingPages.Add(() => documentRollUp.AddPage(
                                 documentIndex,
-                                pageContent.Source,
-                                ((System.Windows.Markup.IUriContext)pageContent).BaseUri,
+                                pageSource,
+                                pageBaseUri,
                                 fileName,
-                                docuCounter,
-                                pageCounter,
-                                printTicket);
+                                pageDocuIndex,
+                                pageIndex,
+                                pagePrintTicket));
 
                             pageCounter++;
                         }
 
                         docuCounter++;
+                    }
+                    foreach (Action addPage in pendingPages)
+                    {
+                        addPage();
                     }
                     _xpsDocumentList.Add(xpsDocument);
                     success = true;
