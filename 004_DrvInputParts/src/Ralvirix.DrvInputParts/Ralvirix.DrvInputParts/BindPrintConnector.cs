@@ -58,6 +58,7 @@ namespace Ralvirix.ClientPortal.DrvInputParts {
             catch (System.Exception ex)
             {
                 Logger.Debug(ex.Message + "\n" + ex.StackTrace);
+                closed = false;
             } 
 
             return closed;
