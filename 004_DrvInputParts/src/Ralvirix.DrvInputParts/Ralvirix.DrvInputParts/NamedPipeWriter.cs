@@ -24,6 +24,7 @@ namespace Ralvirix.ClientPortal.DrvInputParts {
         return false;
       }
 
+      bool result = true;
       try {
         using (StreamWriter sw = new StreamWriter(pipeStream, Encoding.UTF8)) {
           sw.WriteLine(request);
@@ -35,15 +36,15 @@ namespace Ralvirix.ClientPortal.DrvInputParts {
               Logger.Debug("Response: " + s);
 
               if (s == "1") {
-                return true;
+                return result = true;
               } else {
-                return false;
+                return result = false;
               }
             }
           }
         }
       } catch (ObjectDisposedException) {
-        return true;
+        return result;
       }
 
       return true;
