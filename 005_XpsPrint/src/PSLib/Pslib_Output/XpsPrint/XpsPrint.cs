@@ -383,6 +383,7 @@ namespace Ralvirix.Pslib.Output
                     //PagePrintTicket不为空的页其Print Ticket内所包含的信息仅供参考。
                     ReadOnlyCollection<IXpsFixedPageReader> _pageReaders;
 
+                    _pagePTList.Clear();
                     foreach(IXpsFixedDocumentReader _docReader in _docReaders)
                     {
                         _pageReaders = _docReader.FixedPages;
