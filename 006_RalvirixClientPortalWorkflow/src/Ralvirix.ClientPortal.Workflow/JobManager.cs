@@ -7,14 +7,26 @@ namespace Ralvirix.ClientPortal.Workflow
     public class JobManager
     {
         private volatile Dictionary<string, JobInfoSet> _jobCollection = new Dictionary<string, JobInfoSet>();
+        private readonly object _jobCollectionLock = new object();
+
+        private JobInfoSet GetJobInfoSet(string uid)
+        {
+            lock (_jobCollectionLock)
+            {
+                return _jobCollection[uid];
+            }
+        }
 
         public JobEventHandle GetJobEventHandle(string uid)
         {
             JobEventHandle jobEventHandle = null;
             JobInfoSet jobInfoSet = new JobInfoSet();
             jobInfoSet.JobEventHandle = new JobEventHandle();
-            _jobCollection.Add(uid, jobInfoSet);
-            jobEventHandle = _jobCollection[uid].JobEventHandle;
+            lock (_jobCollectionLock)
+            {
+                _jobCollection.Add(uid, jobInfoSet);
+            }
+            jobEventHandle = jobInfoSet.JobEventHandle;
             return jobEventHandle;
         }
         public void AddJob(string uid, string inputFullFileName, string documentName, Dictionary<string, object> extentionInfoCollection)
@@ -25,28 +37,28 @@ namespace Ralvirix.ClientPortal.Workflow
             jobInfo.JobStatus.Page = 0;
             jobInfo.DocumentName = documentName;
             AddExtentionInfoCollection(jobInfo, extentionInfoCollection);
-            _jobCollection[uid].JobInfo = jobInfo;
-            _jobCollection[uid].JobEventHandle.NotifyJobAdded(_jobCollection[uid].JobInfo);
+            GetJobInfoSet(uid).JobInfo = jobInfo;
+            GetJobInfoSet(uid).JobEventHandle.NotifyJobAdded(GetJobInfoSet(uid).JobInfo);
         }
         public void AddPage(string uid, string pageFile, Dictionary<string, object> extentionInfoCollection)
         {
-            JobInfo jobInfo = _jobCollection[uid].JobInfo;
+            JobInfo jobInfo = GetJobInfoSet(uid).JobInfo;
             jobInfo.InputPageFileNameList.Add(pageFile);
             int pageNumber = jobInfo.InputPageFileNameList.Count;
             AddExtentionInfoCollection(jobInfo, extentionInfoCollection);
             jobInfo.JobStatus.JobStatusParameter = JobStatusParameter.endpage;
             jobInfo.JobStatus.Page++;
-            _jobCollection[uid].JobEventHandle.NotifyPageAdded(pageNumber);
+            GetJobInfoSet(uid).JobEventHandle.NotifyPageAdded(pageNumber);
         }
         public void EndJob(string uid, Dictionary<string, object> extentionInfoCollection)
         {
             Logger.Debug("EndJob Start [" + uid + "]");
-            JobInfo jobInfo = _jobCollection[uid].JobInfo;
+            JobInfo jobInfo = GetJobInfoSet(uid).JobInfo;
             AddExtentionInfoCollection(jobInfo, extentionInfoCollection);
-            _jobCollection[uid].JobEventHandle.NotifyJobEnd();
+            GetJobInfoSet(uid).JobEventHandle.NotifyJobEnd();
             try
             {
-                _jobCollection[uid].AutoResetEvent.Set();
+                GetJobInfoSet(uid).AutoResetEvent.Set();
             }
             catch
             {
@@ -58,12 +70,12 @@ namespace Ralvirix.ClientPortal.Workflow
         public void CancelJob(string uid, Dictionary<string, object> extentionInfoCollection)
         {
             Logger.Debug("CancelJob Start [" + uid + "]");
-            JobInfo jobInfo = _jobCollection[uid].JobInfo;
+            JobInfo jobInfo = GetJobInfoSet(uid).JobInfo;
             AddExtentionInfoCollection(jobInfo, extentionInfoCollection);
-            _jobCollection[uid].JobEventHandle.NotifyJobCancel();
+            GetJobInfoSet(uid).JobEventHandle.NotifyJobCancel();
             try
             {
-                _jobCollection[uid].AutoResetEvent.Set();
+                GetJobInfoSet(uid).AutoResetEvent.Set();
             }
             catch
             {
@@ -106,15 +118,18 @@ namespace Ralvirix.ClientPortal.Workflow
         public void DeleteJob(string uid)
         {
             Logger.Debug("DeleteJob Start [" + uid + "]");
-            _jobCollection[uid].Dispose();
-            _jobCollection.Remove(uid);
+            lock (_jobCollectionLock)
+            {
+                _jobCollection[uid].Dispose();
+                _jobCollection.Remove(uid);
+            }
             Logger.Debug("DeleteJob End [" + uid + "]");
         }
         private bool IsEnd(string uid)
         {
             Logger.Debug("IsEnd Start [" + uid + "]");
-            JobStatusParameter jobStatusParameter = _jobCollection[uid].JobInfo.JobStatus.JobStatusParameter;
-            Logger.Debug("JobStatus is " + _jobCollection[uid].JobInfo.JobStatus.JobStatusParameter.ToString());
+            JobStatusParameter jobStatusParameter = GetJobInfoSet(uid).JobInfo.JobStatus.JobStatusParameter;
+            Logger.Debug("JobStatus is " + GetJobInfoSet(uid).JobInfo.JobStatus.JobStatusParameter.ToString());
             if (jobStatusParameter == JobStatusParameter.enddocpost)
             {
                 return true;
@@ -127,7 +142,7 @@ namespace Ralvirix.ClientPortal.Workflow
             if(IsEnd(uid) == false)
             {
                 Logger.Debug("Wait for job end...");
-                _jobCollection[uid].AutoResetEvent.WaitOne();
+                GetJobInfoSet(uid).AutoResetEvent.WaitOne();
                 Logger.Debug("Job is end.");
             }
             Logger.Debug("WaitForJobEnd End [" + uid + "]");
@@ -135,7 +150,7 @@ namespace Ralvirix.ClientPortal.Workflow
 
         public JobInfo GetJobInfo(string uid)
         {
-            return _jobCollection[uid].JobInfo;
+            return GetJobInfoSet(uid).JobInfo;
         }
     }
 }
