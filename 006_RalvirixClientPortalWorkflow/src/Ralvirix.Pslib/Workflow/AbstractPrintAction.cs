@@ -114,6 +114,12 @@ namespace Ralvirix.ClientPortal.Workflow
         /// <param name="printerName">Name of printer to output</param>
         protected void Print(string printerName)
         {
+            if (_jobInfo == null)
+            {
+                Logger.Debug("Waiting for job addition...");
+                _autoEventAddJob.WaitOne();
+                Logger.Debug("Job added.");
+            }
             Print(printerName, _jobInfo.DocumentName);
         }
 
@@ -183,7 +189,7 @@ namespace Ralvirix.ClientPortal.Workflow
             DateTime endTime;
 
             JobTrackigThreadParams jobTrackigThreadParams;
-            Thread jobTrackingThread;
+            Thread jobTrackingThread = null;
 
             if (TrackingJob)
             {
@@ -212,6 +218,10 @@ namespace Ralvirix.ClientPortal.Workflow
             if (_jobCancel)
             {
                 Logger.Debug("Job cancel");
+                if (jobTrackingThread != null)
+                {
+                    jobTrackingThread.Abort();
+                }
                 if (osCheck)
                 {
                     ((XpsPrinterDotNet)xpsPrinter).Dispose();
@@ -237,6 +247,10 @@ namespace Ralvirix.ClientPortal.Workflow
             {
                 Logger.Error(e.Message);
                 Logger.Info("The workflow will be canceled.");
+                if (jobTrackingThread != null)
+                {
+                    jobTrackingThread.Abort();
+                }
                 if (osCheck)
                 {
                     ((XpsPrinterDotNet)xpsPrinter).Dispose();
