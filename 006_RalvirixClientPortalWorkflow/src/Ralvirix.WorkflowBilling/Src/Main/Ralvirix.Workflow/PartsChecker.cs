@@ -710,7 +710,7 @@ namespace Ralvirix.ClientPortal.Workflow.PartsCreator
                 {
                     // 「クライアントセキュリープリント」「クライアント委任プリント」
                     // 「SLNX クライアントアカウンティング」が設定されていた場合
-                    if (Enum.IsDefined(typeof(ExclusiveAction), action.Type))
+                    if (action.Type != null && Enum.IsDefined(typeof(ExclusiveAction), action.Type))
                     {
                         if (null != sExclusiveLogDetail)
                         {
