@@ -232,6 +232,7 @@ namespace Ralvirix.ClientPortal.PrintParts
                 if (_jobCancel)
                 {
                     Logger.Debug("Job cancel");
+                    if (trackingJobThread != null) { trackingJobThread.Abort(); }
                     if ( isOSWinXPOR2003 )
                     {
                         ((XpsPrinterDotNet)xpsPrinter).Dispose();
@@ -258,6 +259,7 @@ namespace Ralvirix.ClientPortal.PrintParts
                     Logger.Error(e.Message);
                     Logger.Info("The workflow will be canceled.");
                     this.IsEnd = true;
+                    if (trackingJobThread != null) { trackingJobThread.Abort(); }
                     if ( isOSWinXPOR2003 )
                     {
                         ((XpsPrinterDotNet)xpsPrinter).Dispose();
