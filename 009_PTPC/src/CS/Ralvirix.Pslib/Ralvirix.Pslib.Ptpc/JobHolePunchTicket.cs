@@ -41,14 +41,14 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             if (this._xmlDocPT != null)
             {
                 XmlNode optionNode = this._xmlDocPT.DocumentElement.SelectSingleNode(
-                    FEATURE_TAG + "/" + OPTION_TAG, nm.namespace_manager);
+                    FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager);
                 if (optionNode != null && optionNode is XmlElement && IsEnabled())
                 {
                     ((XmlElement)optionNode).SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, PrefixOfJobHolePunchTicket, Option));
                     return;
                 }
             }
-            else
+            if (this._xmlDocPT != null)
             {
                 if (!IsChanged())
                 {
@@ -58,7 +58,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                 if (IsEnabled())
                 {
                     XmlElement featureElement = this._xmlDocPT.CreateElement(FEATURE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
-                    featureElement.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, KEYWORD));
+                    featureElement.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.psk_prefix, KEYWORD));
                     XmlElement optionElement = this._xmlDocPT.CreateElement(OPTION_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
                     if (IsEnabled())
                     {
