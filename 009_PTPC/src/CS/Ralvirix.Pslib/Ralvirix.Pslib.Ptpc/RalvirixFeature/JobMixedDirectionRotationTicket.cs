@@ -41,7 +41,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             if (this._xmlDocPT != null)
             {
                 XmlNode optionNode = this._xmlDocPT.DocumentElement.SelectSingleNode(
-                    FEATURE_TAG + "/" + OPTION_TAG, nm.namespace_manager);
+                    FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager);
                 if (optionNode != null && optionNode is XmlElement)
                 {
                     ((XmlElement)optionNode).SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, Option));
@@ -49,7 +49,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                 }
 
             }
-            else
+            if (this._xmlDocPT != null)
             {
                 if (!IsChanged())
                 {
