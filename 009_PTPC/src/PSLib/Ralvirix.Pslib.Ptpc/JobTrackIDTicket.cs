@@ -32,11 +32,7 @@ namespace Ralvirix.Pslib.Ptpc
 
             if (node != null && node is XmlElement)
             {
-                builder = new StringBuilder();
-                builder.Append(PARAMETER_INIT_TAG);
-                builder.Append("/");
-                builder.AppendFormat(NAME_ATTR_FORMAT, nm.ralvirix_prefix, KEYWORD);
-                XmlNode oldnode = node.SelectSingleNode(builder.ToString());
+                XmlNode oldnode = node.SelectSingleNode(VALUE_TAG, nm.namespace_manager);
 
                 (oldnode as XmlElement).InnerText = Option;
             }
