@@ -181,10 +181,9 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
         /// </summary>
         protected override void UpdateXmlDocument()
         {
-            if (_xmlDocPT != null)
+            XmlNode configNode = _xmlDocPT == null ? null : _xmlDocPT.DocumentElement.SelectSingleNode(FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager);
+            if (configNode != null && configNode is XmlElement)
             {
-                XmlNode configNode = _xmlDocPT.DocumentElement.SelectSingleNode(FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager);
-                if (configNode != null && configNode is XmlElement)
                 {
                     if (IsEnabled())
                     {
@@ -276,14 +275,14 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             }
             else
             {
-                if (!IsChanged())
+                if (_xmlDocPT == null || !IsChanged())
                 {
                     return;
                 }
                 if (IsEnabled())
                 {
                     XmlElement rootNode = _xmlDocPT.CreateElement(FEATURE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
-                    rootNode.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, KEYWORD));
+                    rootNode.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.psk_prefix, KEYWORD));
                     XmlElement optionNode = _xmlDocPT.CreateElement(OPTION_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
                     XmlElement scoredPropertyNode = _xmlDocPT.CreateElement(SCORED_PROPERTY_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
                     string nameWithNamespace = string.Format(NAME_VALUE_FORMAT, nm.psk_prefix, PAGES_PER_SHEET);
