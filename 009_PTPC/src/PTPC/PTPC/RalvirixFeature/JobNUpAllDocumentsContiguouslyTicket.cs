@@ -132,7 +132,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
         /// </summary>
         protected override void UpdateXmlDocument()
         {
-            if (_xmlDocPT != null)
+            if (_xmlDocPT != null && _xmlDocPT.DocumentElement.SelectSingleNode(FEATURE_PATH, nm.namespace_manager) != null)
             {
                 if (_jobBookletSet.Booklet != null)
                 {
@@ -194,7 +194,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                     }
                 }
             }
-            else
+            else if (_xmlDocPT != null)
             {
                 if (IsChanged() == false)
                 {
