@@ -88,7 +88,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                     return;
                 }
             }
-            else
+            if (_xmlDocPT != null)
             {
                 if(!Option.HasValue)
                 {
