@@ -35,7 +35,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             XmlNode ricUserCode = this._xmlDocPT.DocumentElement.SelectSingleNode(xpathQuery, nm.namespace_manager);
             if (ricUserCode != null)
             {
-                this.RicUserCode = ricUserCode.Value;
+                this.RicUserCode = ricUserCode.InnerText;
             }
         }
 
@@ -53,7 +53,11 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                 if (ricUserCode != null)
                 {
                     string value = this.RicUserCode;
-                    ((XmlElement)ricUserCode).SetAttribute(RalvirixFeaturePrintTicket.NAME_ATTR, value);
+                    XmlNode valueNode = ricUserCode.SelectSingleNode(VALUE_TAG, nm.namespace_manager);
+                    if (valueNode != null)
+                    {
+                        valueNode.InnerText = value;
+                    }
                 }
                 else
                 {
