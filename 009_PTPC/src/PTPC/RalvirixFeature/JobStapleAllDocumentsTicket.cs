@@ -37,11 +37,11 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
 
         protected override void UpdateXmlDocument()
         {
-            if (_xmlDocPT != null)
+            XmlNode node = (_xmlDocPT != null) ? _xmlDocPT.DocumentElement.SelectSingleNode(FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager) : null;
+            if (node != null)
             {
-                XmlNode node = _xmlDocPT.DocumentElement.SelectSingleNode(FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager);
 
-                if ((node != null) && (node is XmlElement))
+                if ((node is XmlElement) && (Option != null))
                 {
                     ((XmlElement)node).SetAttribute(
                         NAME_ATTR, string.Format(NAME_VALUE_FORMAT, PrefixOfJobStapleAllDocuments,  Option));
@@ -50,7 +50,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             }
             else
             {
-                if (IsChanged() == false)
+                if ((_xmlDocPT == null) || (IsChanged() == false))
                 {
                     return;
                 }
@@ -59,7 +59,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
 
                 // Create an element and set attribute
                 XmlElement featureElement = this._xmlDocPT.CreateElement(FEATURE_TAG, nm.psf_ns);
-                featureElement.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix,KEYWORD));
+                featureElement.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.psk_prefix,KEYWORD));
 
                 // Create an enabled element and set attribute
                 XmlElement optionElement = this._xmlDocPT.CreateElement(OPTION_TAG, nm.psf_ns);
