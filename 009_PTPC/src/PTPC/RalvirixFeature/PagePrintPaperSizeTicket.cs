@@ -87,7 +87,12 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             {
                 return;
             }
-            if (_xmlDocPT != null)
+            if (_xmlDocPT == null)
+            {
+                return;
+            }
+            if (_xmlDocPT.DocumentElement.SelectSingleNode(
+                FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager) != null)
             {
                 XmlNode option = _xmlDocPT.DocumentElement.SelectSingleNode(
                     FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager);
