@@ -122,7 +122,11 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
 
         protected override void UpdateXmlDocument()
         {
-            if (_xmlDocPT != null)
+            if (_xmlDocPT == null)
+            {
+                return;
+            }
+            if (_xmlDocPT.DocumentElement.SelectSingleNode(FEATURE_PATH, nm.namespace_manager) != null)
             {
                 //update exists node
                 #region update option node
@@ -227,7 +231,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                 {
                     XmlElement feature = _xmlDocPT.CreateElement(FEATURE_TAG,
                         "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
-                    feature.SetAttribute(NAME_ATTR, String.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, KEYWORD));
+                    feature.SetAttribute(NAME_ATTR, String.Format(NAME_VALUE_FORMAT, nm.psk_prefix, KEYWORD));
 
                     XmlElement option = _xmlDocPT.CreateElement(OPTION_TAG,
                         "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
