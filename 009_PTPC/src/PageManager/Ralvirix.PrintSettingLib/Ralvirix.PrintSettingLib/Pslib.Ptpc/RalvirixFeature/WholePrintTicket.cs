@@ -396,7 +396,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
         {
             if (IsSupportRalvirixFeaturePTPC == null)
             {
-                IsSupportRalvirixFeaturePTPC = WholePrintCapabilities.IsSupportRalvirixFeaturePTPC((MemoryStream)_currentPrintTicketStream);
+                IsSupportRalvirixFeaturePTPC = WholePrintCapabilities.IsSupportRalvirixFeaturePTPC((MemoryStream)this.CopyStream(_currentPrintTicketStream));
             }
             
 
@@ -880,6 +880,10 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             set
             {
                 ((JobMixedDirectionRotationTicket)_ralvirixFeaturePrintTickets[RalvirixFeatureSettings.JobMixedDirectionRotation]).Option = value;
+                if (_exclusionCheckMode)
+                {
+                    CheckChangedPrintTickets(RalvirixFeatureSettings.JobMixedDirectionRotation);
+                }
             }
         }
         #endregion
@@ -1059,6 +1063,10 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             set
             {
                 ((JobTrackIDTicket)_ralvirixFeaturePrintTickets[RalvirixFeatureSettings.JobTrackID]).Option = value;
+                if (_exclusionCheckMode)
+                {
+                    CheckChangedPrintTickets(RalvirixFeatureSettings.JobTrackID);
+                }
             }
         }
         #endregion
