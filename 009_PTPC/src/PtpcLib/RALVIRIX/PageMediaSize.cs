@@ -161,7 +161,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature {
             // Add the feature attribute if not present.
             XmlElement scoredProperty = _xmlDocPT.CreateElement(
             SCORED_PROPERTY_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
-            scoredProperty.SetAttribute(NAME_ATTR, String.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, PAGE_MEDIA_HEIGHT));
+            scoredProperty.SetAttribute(NAME_ATTR, String.Format(NAME_VALUE_FORMAT, nm.psk_prefix, PAGE_MEDIA_HEIGHT));
             XmlElement Value = _xmlDocPT.CreateElement(
               VALUE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
             Value.SetAttribute(TYPE_ATTR,
@@ -192,7 +192,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature {
             // Add the feature attribute if not present.
             XmlElement scoredProperty = _xmlDocPT.CreateElement(
             SCORED_PROPERTY_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
-            scoredProperty.SetAttribute(NAME_ATTR, String.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, PAGE_MEDIA_WIDTH));
+            scoredProperty.SetAttribute(NAME_ATTR, String.Format(NAME_VALUE_FORMAT, nm.psk_prefix, PAGE_MEDIA_WIDTH));
             XmlElement Value = _xmlDocPT.CreateElement(
               VALUE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
             Value.SetAttribute(TYPE_ATTR,
