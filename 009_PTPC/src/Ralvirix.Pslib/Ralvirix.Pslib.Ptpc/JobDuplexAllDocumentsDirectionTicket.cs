@@ -38,14 +38,16 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
 
         protected override void UpdateXmlDocument()
         {
-            if (this._xmlDocPT != null)
+            if (this._xmlDocPT == null)
             {
-                XmlNode optionNode = this._xmlDocPT.DocumentElement.SelectSingleNode(
-                    FEATURE_TAG + "/" + OPTION_TAG, nm.namespace_manager);
-                if (optionNode != null && optionNode is XmlElement)
-                {
-                    ((XmlElement)optionNode).SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, Option));
-                }
+                return;
+            }
+
+            XmlNode optionNode = this._xmlDocPT.DocumentElement.SelectSingleNode(
+                FEATURE_PATH + "/" + OPTION_TAG, nm.namespace_manager);
+            if (optionNode != null && optionNode is XmlElement)
+            {
+                ((XmlElement)optionNode).SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, Option));
             }
             else
             {
