@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.IO;
 using System.Text;
+using System.Linq;
 
 namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
 {
@@ -58,7 +59,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             path.AppendFormat( NAME_VALUE_FORMAT, nm.psf_prefix, "Feature" );
         
             XmlNodeList featureNodeList = xmlDocPT.SelectNodes(path.ToString(), nm.namespace_manager);
-            foreach (XmlNode node in featureNodeList)
+            foreach (XmlNode node in featureNodeList.Cast<XmlNode>().ToList())
             {
                 string featureName = null;
                 XmlAttribute nameAttr = node.Attributes[NAME_ATTR];
@@ -109,7 +110,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
             path.AppendFormat(NAME_VALUE_FORMAT, nm.psf_prefix, "Feature");
 
             XmlNodeList featureNodeList = xmlDocPT.SelectNodes(path.ToString(), nm.namespace_manager);
-            foreach (XmlNode node in featureNodeList)
+            foreach (XmlNode node in featureNodeList.Cast<XmlNode>().ToList())
             {
                 string featureName = null;
                 XmlAttribute nameAttr = node.Attributes[NAME_ATTR];
