@@ -518,6 +518,12 @@ namespace Ralvirix.Pslib.PrintUtil
 
                     PrintSpoolerNativeMethods.XcvData(hPrinter, "HostAddress", IntPtr.Zero, 0, buffer, cbOutputNeeded, out cbOutputNeeded, out wdStatus);
 
+                    if (wdStatus != 0)
+                    {
+                        Logger.Error(string.Format("XcvData failed [{0}]", wdStatus));
+                        return address;
+                    }
+
                     address = Marshal.PtrToStringAuto(buffer);
                 }
                 finally
