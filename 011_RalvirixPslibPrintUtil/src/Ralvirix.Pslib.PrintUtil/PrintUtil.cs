@@ -129,13 +129,13 @@ namespace Ralvirix.Pslib.PrintUtil
                 var duplex = jobWholePrintTicket.JobDuplexAllDocumentsDirection;
                 var booklet = jobWholePrintTicket.JobBooklet.Booklet;
 
-                if (duplex.HasValue && IsDuplexOn((JobDuplexAllDocumentsDirection)duplex))
-                {
-                    count = (physicalPageList.Count + 1) / 2;
-                }
-                else if (booklet.HasValue && IsBookletOn((JobBooklet)booklet))
+                if (booklet.HasValue && IsBookletOn((JobBooklet)booklet))
                 {
                     count = (physicalPageList.Count + 3) / 4;
+                }
+                else if (duplex.HasValue && IsDuplexOn((JobDuplexAllDocumentsDirection)duplex))
+                {
+                    count = (physicalPageList.Count + 1) / 2;
                 }
                 else
                 {
