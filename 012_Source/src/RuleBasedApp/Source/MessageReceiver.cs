@@ -47,9 +47,11 @@ namespace Ralvirix.ClientPortal.RuleBasedApp
             var parentID = System.Configuration.ConfigurationManager.AppSettings["ParentID"];
             var product = System.Windows.Forms.Application.ProductName;
             pipeName = string.Format(PIPE_NAME_FORMAT, parentID, product, user);
+            bool closeReceived = false;
 
-            while (!Canceled)
+            while (!Canceled || !closeReceived)
             {
+                closeReceived = false;
 
                 using (var pipeServer = new NamedPipeServerStream(pipeName))
                 {
@@ -110,6 +112,7 @@ namespace Ralvirix.ClientPortal.RuleBasedApp
                             if (!string.IsNullOrEmpty(functionName) &&
                                 functionName.Equals("Close"))
                             {
+                                closeReceived = true;
                                 break;
                             }
                         }
