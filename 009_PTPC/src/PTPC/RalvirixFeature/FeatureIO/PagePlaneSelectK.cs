@@ -62,7 +62,7 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                     return;
                 }
             }
-            else
+            if (_xmlDocPT != null)
             {
                 if(IsChanged() == false)
                 {
