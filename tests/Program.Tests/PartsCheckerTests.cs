@@ -91,6 +91,13 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnActionWithoutTypeIsARuleError()
+        {
+            AssertRuleError(Check(Rule(1, 2, true, false, Print.Replace(" type=\"Print\"", "")), Rule(2, 0, false, true, Print)),
+                string.Format(Resources.String_ChkRule_ValueNothing, "Action/type"));
+        }
+
+        [Fact]
         public void AMissingOptionFileIsNamed()
         {
             var ex = Check(Rule(1, 2, true, false, Print.Replace("PrintOption.xml", "Missing.xml")), Rule(2, 0, false, true, Print));
