@@ -1,7 +1,9 @@
 using System.IO;
 using System.Reflection;
+using System.Text;
 using Ralvirix.ClientPortal.Workflow;
 using Ralvirix.ClientPortal.Workflow.PartsCreator;
+using Ralvirix.Pslib.Ptpc.RalvirixFeature;
 using Xunit;
 using Settings = Ralvirix.ClientPortal.RuleBasedApp.Program;
 
@@ -60,6 +62,19 @@ namespace Program.Tests
             Assert.True(printAction.Initialize());
             File.Delete(Path.Combine(ruleFolder, "PrintOption.xml"));
             Assert.False(printAction.Initialize());
+        }
+
+        [Fact]
+        public void AFeatureTheTicketLacksIsAddedAndReadBack()
+        {
+            // The Print action's ticket carries the dialog's settings; a printer's ticket may lack the feature.
+            MemoryStream empty = new MemoryStream(Encoding.UTF8.GetBytes(RalvirixFeaturePrintTicket.EMPTY_PRINTTICKET_STRING));
+            JobStapleAllDocumentsTicket staple = new JobStapleAllDocumentsTicket(empty) { Option = JobStapleAllDocuments.StapleTopLeft };
+            Assert.Equal(JobStapleAllDocuments.StapleTopLeft, new JobStapleAllDocumentsTicket(staple.GetXmlStream()).Option);
+            JobHolePunchTicket holePunch = new JobHolePunchTicket(empty) { Option = JobHolePunch.Left2 };
+            Assert.Equal(JobHolePunch.Left2, new JobHolePunchTicket(holePunch.GetXmlStream()).Option);
+            JobDuplexAllDocumentsDirectionTicket duplex = new JobDuplexAllDocumentsDirectionTicket(empty) { Option = JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop };
+            Assert.Equal(JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop, new JobDuplexAllDocumentsDirectionTicket(duplex.GetXmlStream()).Option);
         }
     }
 }
