@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Text;
@@ -23,6 +25,16 @@ namespace Program.Tests
             {
                 return (JobData)new DataContractJsonSerializer(typeof(JobData)).ReadObject(stream);
             }
+        }
+
+        // The user's sender stops at once: its mailslots are Windows only.
+        private static PrintDataSender StoppedSender(DataManager datamanager)
+        {
+            PrintDataSender sender = (PrintDataSender)typeof(DataManager).GetField("_sender", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(datamanager);
+            sender.StopPluginThread();
+            datamanager._doneSenderWaitvents.Set();
+            Assert.True(((Thread)typeof(DataManager).GetField("_sendertrd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(datamanager)).Join(30000));
+            return sender;
         }
 
         [Fact]
@@ -49,13 +61,9 @@ namespace Program.Tests
                 key.SetValue("DataPath", dataPath);
             }
 
-            // The user's sender stops at once: its mailslots are Windows only. It has ended before the monitor reads the registry,
-            // as Mono's registry can miss the key when two threads open and close it at once.
+            // The sender has ended before the monitor reads the registry, as Mono's registry can miss the key when two threads open and close it at once.
             DataManager datamanager = new DataManager("solution", "alice");
-            PrintDataSender sender = (PrintDataSender)typeof(DataManager).GetField("_sender", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(datamanager);
-            sender.StopPluginThread();
-            datamanager._doneSenderWaitvents.Set();
-            Assert.True(((Thread)typeof(DataManager).GetField("_sendertrd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(datamanager)).Join(30000));
+            PrintDataSender sender = StoppedSender(datamanager);
 
             SYSTEMTIME submitted = new SYSTEMTIME { wYear = 2024, wMonth = 5, wDay = 6, wHour = 7, wMinute = 8, wSecond = 9, wMilliseconds = 10 };
             ManualResetEvent done = new ManualResetEvent(false);
@@ -79,6 +87,29 @@ namespace Program.Tests
             Assert.Equal(7u, job.jobinfo1.JobId);
             Assert.Equal("alice", job.jobinfo1.pUserName);
             Assert.Equal(submitted, job.jobinfo1.Submitted);
+        }
+
+        [Fact]
+        public void ARestartKeepsTheJobsThatArriveMeanwhile()
+        {
+            DataManager datamanager = new DataManager("solution", "alice");
+            PrintDataSender sender = StoppedSender(datamanager);
+            string document = Path.Combine(TestEnvironment.NewFolder(), "job.xps");
+            File.WriteAllText(document, "");
+            Func<int, PrintDataAnalyzer> startDocPost = jobId =>
+            {
+                PrintDataAnalyzer pd = new PrintDataAnalyzer("solution");
+                pd.SetObject("{\"event\":\"startdocpost\",\"documentpath\":\"" + document + "\",\"jobinfo1\":{\"JobId\":" + jobId + ",\"pUserName\":\"alice\"}}");
+                return pd;
+            };
+
+            // Job 1 was parked while the program was away; job 2 came in before the restart was sent.
+            Queue parked = new Queue(new[] { startDocPost(1) });
+            datamanager.SendDataQueue.Enqueue(startDocPost(2));
+            typeof(PrintDataSender).GetMethod("SetRestartJobInfo", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(sender, new object[] { new ArrayList(), parked, datamanager, new ArrayList() });
+
+            Assert.Equal(new uint[] { 1, 2 }, datamanager.SendDataQueue.Cast<PrintDataAnalyzer>().Select(p => p.JOBSTATUS.jobinfo1.JobId));
         }
     }
 }
