@@ -257,12 +257,12 @@ namespace Ralvirix.Pslib.Ptpc.RalvirixFeature
                     }
                 }
             }
-            else if (IsChanged())
+            if (_xmlDocPT != null && GetFeatureNode(_xmlDocPT) == null && IsChanged())
             {
                 if (null != _pageScalingSet.Scaling)
                 {
                     XmlElement feature = _xmlDocPT.CreateElement(FEATURE_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
-                    feature.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.ralvirix_prefix, KEYWORD));
+                    feature.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, nm.psk_prefix, KEYWORD));
                     XmlElement option = _xmlDocPT.CreateElement(OPTION_TAG, "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework");
                     option.SetAttribute(NAME_ATTR, string.Format(NAME_VALUE_FORMAT, PrefixOfPageScaling, _pageScalingSet.Scaling.ToString()));
 

@@ -75,6 +75,9 @@ namespace Program.Tests
             Assert.Equal(JobHolePunch.Left2, new JobHolePunchTicket(holePunch.GetXmlStream()).Option);
             JobDuplexAllDocumentsDirectionTicket duplex = new JobDuplexAllDocumentsDirectionTicket(empty) { Option = JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop };
             Assert.Equal(JobDuplexAllDocumentsDirection.LongEdgeLeftOrTop, new JobDuplexAllDocumentsDirectionTicket(duplex.GetXmlStream()).Option);
+            PageScalingTicket scaling = new PageScalingTicket(empty) { PageScalingSet = new PageScalingSettings { Scaling = PageScaling.Custom, ScaleWidth = 50, ScaleHeight = 70 } };
+            PageScalingSettings scalingBack = new PageScalingTicket(scaling.GetXmlStream()).PageScalingSet;
+            Assert.Equal(new int?[] { (int)PageScaling.Custom, 50, 70 }, new int?[] { (int?)scalingBack.Scaling, scalingBack.ScaleWidth, scalingBack.ScaleHeight });
         }
     }
 }
