@@ -23,6 +23,9 @@ namespace Ralvirix.ClientPortal.Workflow
 
         private volatile List<string> _processingJobList = new List<string>();
 
+        // 処理中のジョブ・スレッド・Flowの一覧は入力スレッドとFlowスレッドから更新されるため排他制御する
+        private readonly object _processingLockObject = new object();
+
         private long _maxTotalMemory = 0;
 
         private long _maxWorkingSet = 0;
@@ -107,7 +110,10 @@ namespace Ralvirix.ClientPortal.Workflow
                 }
                 Logger.Debug("Prepared.");
 
-                _processingJobList.Add(uid);
+                lock (_processingLockObject)
+                {
+                    _processingJobList.Add(uid);
+                }
                 //各Flow用にパーツを生成
                 FlowPartsCreator creator = new FlowPartsCreator();
                 List<RuleSet> ruleSetList = creator.CreateRuleSetList(_jobManager.GetJobEventHandle(uid));
@@ -123,10 +129,13 @@ namespace Ralvirix.ClientPortal.Workflow
                 thread.SetApartmentState(ApartmentState.STA);
                 // スレッドを実行
                 thread.Start(flowParam);
-                //処理中スレッドに追加
-                _processingFlowCollection.Add(uid, thread);
-                //処理中Flowに追加
-                _processingFlowControllerCollection.Add(uid, flow);
+                lock (_processingLockObject)
+                {
+                    //処理中スレッドに追加
+                    _processingFlowCollection.Add(uid, thread);
+                    //処理中Flowに追加
+                    _processingFlowControllerCollection.Add(uid, flow);
+                }
                 //ジョブ情報の追加
                 _jobManager.AddJob(uid, inputFullFileName, documentName, extentionInfoCollection);
             }
@@ -220,7 +229,10 @@ namespace Ralvirix.ClientPortal.Workflow
             try
             {
                 _jobManager.EndJob(uid, extentionInfoCollection);
-                _processingJobList.Remove(uid);
+                lock (_processingLockObject)
+                {
+                    _processingJobList.Remove(uid);
+                }
             }
             catch (Exception ex)
             {
@@ -240,19 +252,25 @@ namespace Ralvirix.ClientPortal.Workflow
 
             try
             {
-                if (_processingFlowControllerCollection.ContainsKey(uid))
+                lock (_processingLockObject)
                 {
-                    FlowController flow = _processingFlowControllerCollection[uid];
-                    //フローをキャンセル
-                    flow.CancelFlow();
-                }
-                else
-                {
-                    Logger.Debug("_processingFlowControllerCollection nothing");
+                    if (_processingFlowControllerCollection.ContainsKey(uid))
+                    {
+                        FlowController flow = _processingFlowControllerCollection[uid];
+                        //フローをキャンセル
+                        flow.CancelFlow();
+                    }
+                    else
+                    {
+                        Logger.Debug("_processingFlowControllerCollection nothing");
+                    }
                 }
 
                 _jobManager.CancelJob(uid, extentionInfoCollection);
-                _processingJobList.Remove(uid);
+                lock (_processingLockObject)
+                {
+                    _processingJobList.Remove(uid);
+                }
             }
             catch (Exception ex)
             {
@@ -276,13 +294,16 @@ namespace Ralvirix.ClientPortal.Workflow
 
             _jobManager.DeleteJob(uid);
 
-            if (_processingFlowCollection.ContainsKey(uid))
+            lock (_processingLockObject)
             {
-                _processingFlowCollection.Remove(uid);
-            }
-            if (_processingFlowControllerCollection.ContainsKey(uid))
-            {
-                _processingFlowControllerCollection.Remove(uid);
+                if (_processingFlowCollection.ContainsKey(uid))
+                {
+                    _processingFlowCollection.Remove(uid);
+                }
+                if (_processingFlowControllerCollection.ContainsKey(uid))
+                {
+                    _processingFlowControllerCollection.Remove(uid);
+                }
             }
             Logger.Debug("NotifyEndWorkflow　End");
 
@@ -311,8 +332,13 @@ namespace Ralvirix.ClientPortal.Workflow
                 _inputPart.Close(true);
             }
 
-            //Threadを抜ける
-            foreach (var p in _processingFlowCollection)
+            //Threadを抜ける（中止するスレッドが一覧を更新できるよう、写しを回す）
+            Dictionary<string, Thread> processingFlowCollection;
+            lock (_processingLockObject)
+            {
+                processingFlowCollection = new Dictionary<string, Thread>(_processingFlowCollection);
+            }
+            foreach (var p in processingFlowCollection)
             {
                 p.Value.Abort();
             }
@@ -370,10 +396,13 @@ namespace Ralvirix.ClientPortal.Workflow
         {
             if(uid != null)
             {
-                _processingJobList.Remove(uid);
-                if (_processingFlowCollection.ContainsKey(uid))
+                lock (_processingLockObject)
                 {
-                    _processingFlowCollection.Remove(uid);
+                    _processingJobList.Remove(uid);
+                    if (_processingFlowCollection.ContainsKey(uid))
+                    {
+                        _processingFlowCollection.Remove(uid);
+                    }
                 }
             }
         }
