@@ -62,8 +62,9 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
 			//スレッドID取得
 			uint threadId = WinAPI.GetCurrentThreadId();
 
-			// フック開始
-			_hHook = WinAPI.SetWindowsHookEx(WinAPI.WH_CBT, HookProc, hOwner, threadId);
+			// フック開始（フック中にデリゲートが回収されないよう、表示が終わるまで保持する）
+			WinAPI.HOOKPROC hookProc = HookProc;
+			_hHook = WinAPI.SetWindowsHookEx(WinAPI.WH_CBT, hookProc, hOwner, threadId);
 
 			// メッセージボックス表示
 			MessageBoxResult result;
@@ -72,6 +73,7 @@ namespace Ralvirix.ClientPortal.PrintDialogParts
 			} else {
 				 result = MessageBox.Show(messageBoxText, caption, button, icon);
 			}
+			GC.KeepAlive(hookProc);
 
 			return result;
 		}
