@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Text;
 using Microsoft.Win32.SafeHandles;
 using Ralvirix.Pslib.Util;
@@ -13,6 +15,8 @@ namespace Ralvirix.ClientPortal.DrvInputParts
         public const UInt32 MAILSLOT_NO_MESSAGE = 4294967295;
         private static UInt32 SECURITY_DESCRIPTOR_REVISION = 1;
         private static readonly int BUFFER_LENGTH = 4096;
+        // SYSTEM, services (RPSLibService forwards the driver's events) and this user
+        private static readonly string DACL_SDDL_FORMAT = "D:(A;;GA;;;SY)(A;;GA;;;SU)(A;;GA;;;{0})";
 
         private SafeFileHandle _handleMailslot = null;
         private FileStream _fs = null;
@@ -20,6 +24,7 @@ namespace Ralvirix.ClientPortal.DrvInputParts
         private bool _usemailslot;
 
         private GCHandle _sdHandle;
+        private GCHandle _daclHandle;
         private NativeMethods.SECURITY_ATTRIBUTES _sa;
 
         public bool Create(string mailslotname)
@@ -29,7 +34,11 @@ namespace Ralvirix.ClientPortal.DrvInputParts
             NativeMethods.SECURITY_DESCRIPTOR sd = new NativeMethods.SECURITY_DESCRIPTOR();
             NativeMethods.InitializeSecurityDescriptor(ref sd, MailslotRead.SECURITY_DESCRIPTOR_REVISION);
 
-            NativeMethods.SetSecurityDescriptorDacl(ref sd, true, IntPtr.Zero, false);
+            RawAcl dacl = new RawSecurityDescriptor(string.Format(DACL_SDDL_FORMAT, WindowsIdentity.GetCurrent().User.Value)).DiscretionaryAcl;
+            byte[] daclBytes = new byte[dacl.BinaryLength];
+            dacl.GetBinaryForm(daclBytes, 0);
+            _daclHandle = GCHandle.Alloc(daclBytes, GCHandleType.Pinned);
+            NativeMethods.SetSecurityDescriptorDacl(ref sd, true, _daclHandle.AddrOfPinnedObject(), false);
 
             _sdHandle = GCHandle.Alloc(sd, GCHandleType.Pinned);
 
@@ -56,6 +65,11 @@ namespace Ralvirix.ClientPortal.DrvInputParts
             if (_sdHandle.IsAllocated)
             {
                 _sdHandle.Free();
+            }
+
+            if (_daclHandle.IsAllocated)
+            {
+                _daclHandle.Free();
             }
 
             if (_fs != null)
